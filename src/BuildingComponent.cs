@@ -1,4 +1,3 @@
-using Game.InputHandler;
 using Unity.Burst;
 using Unity.Burst.Intrinsics;
 using Unity.Collections;

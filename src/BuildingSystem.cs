@@ -55,7 +55,7 @@ internal partial struct BuildingSystem : ISystem
         {
             var resType = data.asteroidComponentData.ResType;
 
-            if (resType != ResourceType.None)
+            if (resType != ResourceType.VOID)
             {
                 // Income per frame is rate times frame time, e.g. rate 4 at 0.02 s adds 0.08. The
                 // entity index as sort key keeps playback order stable across threads.

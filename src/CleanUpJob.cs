@@ -1,4 +1,3 @@
-using CommandParticlesAudioSettings.Audio;
 using Unity.Collections;
 using Unity.Entities;
 using Unity.Mathematics;

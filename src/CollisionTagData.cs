@@ -17,27 +17,11 @@ using UnityEngine;
 * 
 */
 
-public enum EntityTypes {
-    /// <summary>
-    /// The integer values are used as indexes into the collision mask table and as bit positions in
-    /// it. Reordering or inserting members changes which types collide unless that table is changed
-    /// to match.
-    /// </summary>
-    DEFAULT,
-    Bullet,
-    Ship,
-    Enemy,
-    EnemyBullet,
-    Turret,
-    PlayerBullet,
-    World,
-    Explosion,
-    Building
-}
 /// <summary>
 /// Entity type and radius read by the collision pass. The radius is the sphere size used both for
 /// plain overlap and for the swept bullet test.
 /// </summary>
+[System.Serializable]
 public struct CollisionTagData : IComponentData {
     public EntityTypes entityType;
     public float radius;

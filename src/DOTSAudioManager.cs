@@ -1,4 +1,4 @@
-using AudioAuthoring;
+using static AudioAuthoring;
 using Unity.Burst;
 using Unity.Entities;
 using Unity.Mathematics;

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Entity;
 using Resources;
 using UnityEngine;
 

@@ -198,7 +198,7 @@ public class GameEditModeCanvasUIScript : MonoBehaviour
     {
         foreach(ResourceType resourceType in Enum.GetValues(typeof(ResourceType)))
         {
-            if (resourceType != ResourceType.None)
+            if (resourceType != ResourceType.VOID)
             {
                 //create resource text directly into the container / parent
                 var resourceIcon =

@@ -1,4 +1,3 @@
-using Buildings;
 using TMPro;
 using Unity.Entities;
 using UnityEngine;

@@ -54,21 +54,3 @@ public class ResourceBridge : MonoBehaviour
     }
     #endregion
 }
-public struct ParticalSystemComponentData:IComponentData
-{
-    public Entity particlePrefab;
-    public Entity particle;
-    public Entity particle1;
-    public Entity particle2;
-}
-public struct ParticleSpawnComponentData:IComponentData
-{
-    public Entity prefab;
-    public LocalTransform transform;
-    public int lifeTime;
-    public bool spawned;
-}
-public struct KillAfterTimeComponent:IComponentData
-{
-    public int lifetime;
-}

@@ -116,10 +116,10 @@ partial struct TurretSystem :ISystem
         
         // No aim is taken and no timers advance when no intercept solution is returned.
         if (!Interceptor.intercept(
-            srcPos: newTransform.Position,
-            bulletSpeed: turretSettings[data.settingsRef].bulletData.flightSpeed,
+            origin: newTransform.Position,
+            projectileSpeed: turretSettings[data.settingsRef].bulletData.flightSpeed,
             targetPos: closestTarget.Position,
-            targetVel: boidComponent.moveDir * boidComponent.moveSpeed,
+            targetVelocity: boidComponent.moveDir * boidComponent.moveSpeed,
             out float3 intercept,
             out float3 dirToShoot)) return;
         

@@ -1,4 +1,3 @@
-using Entity;
 using Resources;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -136,7 +136,7 @@ public class WaveManager : MonoBehaviour
                 waveType = 3;
                 Debug.Log("Anti player wave, cause they are vulnerable");
             }
-            else if (turretCount > waveCount || turretCount > 0.05f * enemyCount)
+            else if (turretCount > (ulong)waveCount || turretCount > 0.05f * enemyCount)
             {
                 // player more units, if disabled turrets are significant forces to oppose
                 waveType = 4;

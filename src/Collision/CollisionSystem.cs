@@ -243,6 +243,7 @@ namespace Collision {
                                 Entity explosion = ecBuffer.CreateEntity(sortKey);
                                 ecBuffer.AddComponent(sortKey, explosion, otherTransform);
                                 ecBuffer.AddComponent(sortKey, explosion, new CollisionTagData { entityType = EntityTypes.Explosion, radius = bulletatr.bulletDamageArea });
+                                ecBuffer.AddComponent(sortKey, explosion, new HashGridEntity { entityType = EntityTypes.Explosion, Position = otherTransform.Position });
                                 // The explosion's BulletData type is Explosion. This keeps it out
                                 // of the swept test above and lets enemies read its damage value.
                                 ecBuffer.AddComponent(sortKey, explosion, new BulletData { entityType = EntityTypes.Explosion, bulletDamage = bulletatr.bulletDamage, bulletDamageArea = bulletatr.bulletDamageArea, dir = bulletatr.dir, flightSpeed = 0.00001f, lifeTime = 0.1f });

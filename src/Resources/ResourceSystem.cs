@@ -34,6 +34,13 @@ namespace Resources
 
 
     /// <summary>
+    /// Tag of the singleton whose ResourceData buffer holds the pending gains and costs.
+    /// </summary>
+    public struct PendingTransactionsHolderTag : IComponentData
+    {
+    }
+
+    /// <summary>
     /// Resource Elements are all Resources that the player has collected.
     /// </summary>
     public struct ResourceData : IBufferElementData

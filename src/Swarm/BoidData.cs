@@ -6,7 +6,6 @@ using Unity.Transforms;
 using Resources;
 using Spaceshooter;
 using Unity.Collections;
-using static Swarm.BoidBehaviourSystemParallel;
 
 namespace Swarm
 {

@@ -13,6 +13,21 @@ namespace Swarm
     internal partial struct SwarmSpawnerSystem : ISystem
     {
         /// <summary>
+        /// Spawns each pending request once, seeded with its entity index, and removes it.
+        /// </summary>
+        public void OnUpdate(ref SystemState state)
+        {
+            var ecBuffer = new EntityCommandBuffer(Unity.Collections.Allocator.Temp);
+            foreach (var (spawner, entity) in SystemAPI.Query<RefRO<SwarmSpawnerComponent>>().WithEntityAccess())
+            {
+                SpawnBoidsOfSpawner((uint)entity.Index, ref state, spawner.ValueRO, ref ecBuffer);
+                ecBuffer.DestroyEntity(entity);
+            }
+            ecBuffer.Playback(state.EntityManager);
+            ecBuffer.Dispose();
+        }
+
+        /// <summary>
         /// Seeding from the spawner index gives the same layout for a given index on every run.
         /// </summary>
         [BurstCompile]

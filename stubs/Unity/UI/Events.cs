@@ -1,0 +1,37 @@
+// Stand-in for the Unity engine (GameObjects and components; UnityEvents): only the members the game calls; not the engine.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+
+    public abstract class UnityEventBase
+    {
+        internal List<Delegate> calls = new();
+        public void RemoveAllListeners() => calls.Clear();
+        // Instantiate copies an event: same listeners, its own list.
+        internal UnityEventBase CloneEvent()
+        {
+            var e = (UnityEventBase)MemberwiseClone();
+            e.calls = new List<Delegate>(calls);
+            return e;
+        }
+    }
+
+    // Invoke calls a snapshot of the listeners, so listeners may add or remove others.
+    public class UnityEvent : UnityEventBase
+    {
+        public void AddListener(UnityAction call) { if (call != null) calls.Add(call); }
+        public void RemoveListener(UnityAction call) => calls.RemoveAll(d => d.Equals(call));
+        public void Invoke() { foreach (UnityAction a in calls.ToArray()) a(); }
+    }
+
+    public class UnityEvent<T0> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0> call) { if (call != null) calls.Add(call); }
+        public void RemoveListener(UnityAction<T0> call) => calls.RemoveAll(d => d.Equals(call));
+        public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in calls.ToArray()) a(arg0); }
+    }
+}
