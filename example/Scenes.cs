@@ -211,7 +211,7 @@ public static class Scenes
         var hangar = Obj("Hangar", station);
         hangar.transform.localPosition = new Vector3(60, 0, 0);
         var hangarCollider = hangar.AddComponent<Collider>();
-        hangarCollider.radius = 10;
+        hangarCollider.radius = 3;
         hangarCollider.isTrigger = true;
         var hangarTrigger = hangar.AddComponent<HangaTrigger>();
         hangarTrigger.IsRespawnHanger = true;

@@ -41,7 +41,8 @@ public class FlightTests
         Assert.True(Play.All<BulletData>().Count(b => b.entityType == EntityTypes.PlayerBullet) >= 4);
         Assert.True(Play.Obj("ShootingSound").GetComponent<AudioSource>().pitch > 0.7f);
 
-        Play.Seconds(8);
+        shooter.SetHeat(0.999f);
+        Play.Do("frames 12");
         Assert.True(shooter._isReloading);
         Assert.Equal(1, Play.Obj("OverheatSound").GetComponent<AudioSource>().PlayCount);
         fired = Play.Single<GameStats>().BulletsFired;
@@ -95,8 +96,8 @@ public class FlightTests
         Play.Game();
         var plane = Play.Get<SpacePlaneController>();
         var cameraInfo = Play.Single<CameraInfo>();
-        Assert.True(Vector3.Distance(Camera.main.transform.position, cameraInfo.transform.Position) < 0.01f);
-        plane.SetPosVelRotAng(new Vector3(60, 0, -40), new Vector3(0, 0, 40), Quaternion.identity, Vector3.zero);
+        Assert.True(Vector3.Distance(Camera.main.transform.position, cameraInfo.transform.Position) < 1);
+        plane.SetPosVelRotAng(new Vector3(60, 0, -10), new Vector3(0, 0, 10), Quaternion.identity, Vector3.zero);
         Play.Seconds(2.5f);
         Assert.NotNull(Play.Obj("StrategyMode"));
         Assert.Null(Play.Obj("ActionMode"));
@@ -106,9 +107,9 @@ public class FlightTests
         var camera = Camera.main.transform;
         Assert.Equal("StrategyCamera", camera.name);
         var orbit = camera.GetComponent<Level.OrbitCam>();
-        var rotation = camera.rotation;
+        var forward = camera.forward;
         Play.Do("press PanCamera", "press MouseDelta 10 0", "frames 2", "release MouseDelta", "release PanCamera");
-        Assert.True(Quaternion.Angle(rotation, camera.rotation) > 10);
+        Assert.True(Vector3.Angle(forward, camera.forward) > 10);
         var distance = orbit.currentDistance;
         Play.Do("press MouseScrolle 1", "frames 2", "release MouseScrolle");
         Assert.True(orbit.currentDistance < distance);

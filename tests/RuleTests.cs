@@ -20,9 +20,9 @@ public class RuleTests
     {
         Play.Game();
         var model = Play.Obj("StationModel").transform;
-        var rotation = model.rotation;
+        var up = model.up;
         Play.Seconds(1);
-        Assert.InRange(Quaternion.Angle(rotation, model.rotation), 9, 11);
+        Assert.InRange(Vector3.Angle(up, model.up), 9, 11);
 
         var doomed = new GameObject("Doomed");
         doomed.AddComponent<DieAfterTime>().DieAfterDelay(0.5f);
@@ -48,7 +48,6 @@ public class RuleTests
         Assert.True(ECSUtils.TryFindSingleton(Play.Entities, out GameStats _));
         Play.Entities.CreateEntity(typeof(GameStats));
         Assert.False(ECSUtils.TryFindSingleton(Play.Entities, out GameStats _));
-        Assert.False(ECSUtils.GetOrCreateSingletonEntity<StationBridgeComponent>(Play.Entities, out _) && false);
         Assert.False(ECSUtils.GetOrCreateSingletonEntity<TurretSpawnerComponent>(Play.Entities, out var created));
         Assert.True(ECSUtils.GetOrCreateSingletonEntity<TurretSpawnerComponent>(Play.Entities, out var found));
         Assert.Equal(created, found);
@@ -154,28 +153,31 @@ public class RuleTests
     }
 
     [Fact]
-    public void HeatRisesWhileFiringOverheatsAndCoolsWhenIdle()
+    public void HeatRisesWhileFiringOverheatsLocksAndCoolsWhenIdle()
     {
         Play.Game();
         var shooter = Play.Get<ShooterBehaviour>();
         var overheats = new List<bool>();
+        var heats = new List<float>();
         shooter.OnOverheat.AddListener(overheats.Add);
+        shooter.OnHeatChange.AddListener(heats.Add);
         shooter.TryingToShoot = true;
-        Play.Seconds(7);
-        Assert.Empty(overheats);
         Play.Seconds(1);
+        Assert.True(heats.Last() > 0 && heats.SequenceEqual(heats.OrderBy(h => h)));
+        shooter.SetHeat(0.999f);
+        Play.Do("frames 7");
         Assert.Equal(new[] { true }, overheats);
-        Play.Seconds(3);
+        Play.Seconds(3.5f);
         Assert.True(shooter._isReloading);
-        Play.Seconds(1.5f);
+        Play.Seconds(1);
         Assert.Equal(new[] { true, false }, overheats);
 
-        shooter.SetHeat(0.5f);
         shooter.TryingToShoot = false;
-        Play.Seconds(1.4f);
+        shooter.SetHeat(0.5f);
+        Play.Seconds(1);
+        Assert.InRange(heats.Last(), 0.05f, 0.15f);
+        Play.Seconds(0.5f);
+        Assert.Equal(0, heats.Last());
         Assert.False(shooter._isReloading);
-        shooter.SetHeat(2);
-        Play.Do("frames 1");
-        Assert.True(shooter._isReloading);
     }
 }

@@ -4,6 +4,7 @@ using Resources;
 using Swarm;
 using TMPro;
 using Unity.Entities;
+using Unity.Mathematics;
 using Unity.Transforms;
 using UnityEngine;
 using Xunit;
@@ -106,9 +107,8 @@ public class StrategyTests
         Play.Seconds(1);
         Assert.Equal(6ul, Play.Single<GameStats>().BulletsFired);
 
-        spawner = new GameObject("TestSwarm").AddComponent<SwarmSpawner>();
-        spawner.SpawnWave(BoidType.SLOW, position, 10, 1);
-        Play.Do("frames 3");
+        Play.Damage(turret, 60, EntityTypes.Turret);
+        Play.Do("frames 2");
         Assert.Equal(0, Play.Count<TurretComponentData>());
         Assert.Equal(1ul, Play.Single<GameStats>().TurretsLost);
         Assert.Equal(0ul, Play.Single<GameStats>().TurretsAlive);

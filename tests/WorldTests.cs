@@ -56,7 +56,6 @@ public class WorldTests
         var player = Play.Get<SpacePlaneController>().transform;
         Swarm(BoidType.ANTIPLAYER, player.position + new Vector3(0, 0, 180), 5);
         Swarm(BoidType.ANTIBASE, new Vector3(0, 0, 300), 3);
-        var before = Play.All<LocalTransform>().Where((t, i) => true).ToArray();
         float Distance(BoidType type, Vector3 target) => Play.Entities.CreateEntityQuery(typeof(BoidComponent), typeof(LocalTransform))
             .ToEntityArray(Unity.Collections.Allocator.Temp).ToArray()
             .Where(e => Play.Entities.GetComponentData<BoidComponent>(e).boidType == type)
@@ -84,15 +83,15 @@ public class WorldTests
         Assert.True(stats.BulletsHit > 0);
         Assert.Equal(5.0 * stats.EnemyKills, Play.Single<ResourceBank>().Resources0);
         Assert.True(Play.Count<KillAfterTimeComponent>() > 0);
+        KillAllBoids();
         Play.Seconds(3.5f);
         Assert.Equal(0, Play.Count<KillAfterTimeComponent>());
 
-        KillAllBoids();
-        Swarm(BoidType.SLOW, player.position, 1);
-        Play.Do("frames 3");
+        Swarm(BoidType.ANTIPLAYER, player.position + player.forward * 40, 1);
+        Play.Seconds(1.5f);
         Assert.Equal(490, Play.Get<PlayerBridge>().CurrentHealth);
         Assert.Equal(0.98f, Play.Obj("ShipHealthBar").GetComponent<HealthBar>().HealthAmmount, 3);
-        Assert.Equal(0, Play.Count<BoidComponent>());
+        Assert.DoesNotContain(Boids, b => b.boidType == BoidType.ANTIPLAYER);
     }
 
     [Fact]
@@ -125,7 +124,7 @@ public class WorldTests
         foreach (var asteroid in asteroids)
         {
             var position = Play.Entities.GetComponentData<LocalTransform>(asteroid).Position;
-            var ring = math.length(new float2(position.x, position.z));
+            var ring = new Vector2(position.x, position.z).magnitude;
             Assert.InRange(ring, 390, 510);
             Assert.InRange(position.y, -20, 20);
             Assert.Equal(EntityTypes.World, Play.Entities.GetComponentData<CollisionTagData>(asteroid).entityType);

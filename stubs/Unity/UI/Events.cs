@@ -11,11 +11,12 @@ namespace UnityEngine.Events
     {
         internal List<Delegate> calls = new();
         public void RemoveAllListeners() => calls.Clear();
-        // Instantiate copies an event: same listeners, its own list.
-        internal UnityEventBase CloneEvent()
+        // Instantiate copies an event with its own list of the same listeners; a listener on an
+        // object inside the cloned hierarchy is pointed at that object's clone, as a scene's wiring is.
+        internal UnityEventBase CloneEvent(Func<object, object> remap)
         {
             var e = (UnityEventBase)MemberwiseClone();
-            e.calls = new List<Delegate>(calls);
+            e.calls = calls.ConvertAll(d => d.Target is Object o && remap(o) is var t && t != (object)o ? Delegate.CreateDelegate(d.GetType(), t, d.Method) : d);
             return e;
         }
     }

@@ -177,7 +177,7 @@ namespace UnityEngine
             switch (v)
             {
                 case null: return null;
-                case UnityEventBase e: return e.CloneEvent();
+                case UnityEventBase e: return e.CloneEvent(o => Remap(o, map));
                 case Object o: return map != null && map.TryGetValue(o, out var m) ? m : o;
                 case Array a when map != null && a.Rank == 1 && typeof(Object).IsAssignableFrom(a.GetType().GetElementType()):
                     var b = (Array)a.Clone();
