@@ -91,7 +91,7 @@ public static class Scenes
         waves.AdditionalEnemiesPerWave = 5;
         waves.EnemyCountVelocity = 1;
         waves.SpawnDistance = 500;
-        waves.DefaultSpawnVfx = Prefab("SpawnVfx");
+        waves.DefaultSpawnVfx = Effect("SpawnVfx", 3);
 
         // Anchors and the cinematic camera
         var actionCamPos = Obj("ActionCamPos");
@@ -202,8 +202,8 @@ public static class Scenes
         var stationModel = Obj("StationModel", station);
         stationModel.AddComponent<SimpleRotator>().rotationSpeed = 10;
         var stationDeath = station.AddComponent<StationDeath>();
-        stationDeath.SmallExplosion = Prefab("SmallExplosion");
-        stationDeath.LargeExplosion = Prefab("LargeExplosion");
+        stationDeath.SmallExplosion = Effect("SmallExplosion", 1);
+        stationDeath.LargeExplosion = Effect("LargeExplosion", 5);
         stationDeath.sizeRange = new Vector2(1, 3);
         stationDeath.distVariance = new Vector2(0.5f, 1.5f);
         stationDeath.timeingRange = new Vector2(0.1f, 0.4f);
@@ -396,6 +396,16 @@ public static class Scenes
         foreach (var type in components)
             prefab.AddComponent(type);
         return prefab;
+    }
+
+    /// <summary>A visual effect prefab that removes itself after its lifetime.</summary>
+    static GameObject Effect(string name, float lifetime)
+    {
+        var effect = Prefab(name);
+        var die = effect.AddComponent<DieAfterTime>();
+        die.startTimnerOnAwake = true;
+        die.delay = lifetime;
+        return effect;
     }
 
     static GameObject Prefab(string name, string child, Type component)

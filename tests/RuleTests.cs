@@ -106,10 +106,14 @@ public class RuleTests
         var areaBullet = em.GetBuffer<BulletSpawnData>(Play.SingleEntity<BulletSpawnData>())[2];
         BulletSpawner.Spawn(ecb, areaBullet, target + new float3(0, 0, -20), quaternion.identity, new float3(0, 0, 1), Play.Single<GameStats>(), Play.SingleEntity<GameStats>());
         ecb.Playback(em);
-        Play.Do("frames 12");
-        Assert.True(Play.Single<GameStats>().EnemyKills == 1 || em.GetComponentData<HealthComponentData>(boid).CurrentHealth < 10);
-        Assert.Equal(1, Play.Single<GameStats>().BulletsHit > 0 ? 1 : 0);
-        Play.Do("frames 12");
+        int explosions = 0;
+        for (int frame = 0; frame < 30; frame++)
+        {
+            Play.Do("frames 1");
+            explosions = System.Math.Max(explosions, Play.All<BulletData>().Count(b => b.entityType == EntityTypes.Explosion));
+        }
+        Assert.True(explosions > 0);
+        Assert.Equal(1ul, Play.Single<GameStats>().EnemyKills);
         Assert.Equal(0, Play.All<BulletData>().Count(b => b.entityType == EntityTypes.Explosion));
     }
 

@@ -53,10 +53,15 @@ namespace Swarm
                 for (int y = -cellRange; y <= cellRange; y++)
                 for (int z = -cellRange; z <= cellRange; z++)
                 {
-                    if (!HashMap.TryGetFirstValue(HashGrid.HashCell(new int3(cell.x + x, cell.y + y, cell.z + z)), out HashGridData other, out var iterator))
+                    var scanned = new int3(cell.x + x, cell.y + y, cell.z + z);
+                    if (!HashMap.TryGetFirstValue(HashGrid.HashCell(scanned), out HashGridData other, out var iterator))
                         continue;
                     do
                     {
+                        // Cells can share a hash, so an entry counts only in its own cell.
+                        var entryCell = HashGrid.GetCell(other.pos);
+                        if (entryCell.x != scanned.x || entryCell.y != scanned.y || entryCell.z != scanned.z)
+                            continue;
                         float distance = math.distance(other.pos, position);
                         if (other.entityType == EntityTypes.Turret && distance <= turretDistance)
                         {
