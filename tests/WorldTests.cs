@@ -70,6 +70,28 @@ public class WorldTests
     }
 
     [Fact]
+    public void BoidsSteerAroundAnAsteroidOnTheirWay()
+    {
+        Play.Game();
+        var player = (float3)Play.Get<SpacePlaneController>().transform.position;
+        var asteroid = Play.Entities.CreateEntityQuery(typeof(AsteroidComponentData)).ToEntityArray(Unity.Collections.Allocator.Temp)[0];
+        var rock = Play.Entities.GetComponentData<LocalTransform>(asteroid).Position;
+        var radius = Play.Entities.GetComponentData<CollisionTagData>(asteroid).radius;
+        Swarm(BoidType.ANTIPLAYER, rock + math.normalize(rock - player) * 60, 1);
+        var boid = Play.Entities.CreateEntityQuery(typeof(BoidComponent)).GetSingletonEntity();
+        float nearest = float.MaxValue, passed = 0;
+        for (int frame = 0; frame < 300; frame++)
+        {
+            Play.Do("frames 1");
+            var position = Play.Entities.GetComponentData<LocalTransform>(boid).Position;
+            nearest = math.min(nearest, math.distance(position, rock));
+            passed = math.dot(position - rock, player - rock);
+        }
+        Assert.True(passed > 0);
+        Assert.True(nearest > radius);
+    }
+
+    [Fact]
     public void BulletsKillBoidsWhoseDropsReachTheBankAndEnemiesHurtTheShip()
     {
         Play.Game();
