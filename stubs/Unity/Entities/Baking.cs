@@ -9,7 +9,7 @@ using UnityEngine;
 namespace Unity.Entities
 {
     [Flags]
-    public enum TransformUsageFlags { None = 0, Renderable = 1, Dynamic = 2, WorldSpace = 4, NonUniformScale = 8, ManualOverride = 16 }
+    public enum TransformUsageFlags { None = 0, Renderable = 1, Dynamic = 2 }
 
     public interface IBaker { }
     internal interface IBakerRun { void Run(BakeContext context, GameObject owner, object authoring); }
@@ -33,11 +33,7 @@ namespace Unity.Entities
         public Entity GetEntity(GameObject authoring, TransformUsageFlags flags) => context.PrefabEntity(authoring, flags);
         public void AddComponent<T>(Entity entity, T component) where T : struct, IComponentData => Em.AddComponentData(entity, component);
         public void AddComponent<T>(T component) where T : struct, IComponentData => AddComponent(GetEntity(TransformUsageFlags.None), component);
-        public void AddComponent<T>(Entity entity) where T : struct => Em.AddComponent<T>(entity);
-        public void AddComponent<T>() where T : struct => AddComponent<T>(GetEntity(TransformUsageFlags.None));
-        public void SetComponent<T>(Entity entity, T component) where T : struct, IComponentData => Em.SetComponentData(entity, component);
         public DynamicBuffer<T> AddBuffer<T>(Entity entity) where T : struct, IBufferElementData => Em.AddBuffer<T>(entity);
-        public DynamicBuffer<T> AddBuffer<T>() where T : struct, IBufferElementData => AddBuffer<T>(GetEntity(TransformUsageFlags.None));
     }
 
     internal sealed class BakeContext

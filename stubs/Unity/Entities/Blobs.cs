@@ -23,30 +23,23 @@ namespace Unity.Entities
         T[] Items => handle == 0 ? Array.Empty<T>() : BlobTable<T[]>.Get(handle);
         public int Length => Items.Length;
         public ref T this[int index] => ref Items[index];
-        public T[] ToArray() => (T[])Items.Clone();
     }
 
     public struct BlobBuilderArray<T> where T : struct
     {
         readonly T[] items;
         internal BlobBuilderArray(T[] items) { this.items = items; }
-        public int Length => items.Length;
         public ref T this[int index] => ref items[index];
     }
 
     public struct BlobAssetReference<T> : IEquatable<BlobAssetReference<T>> where T : struct
     {
         internal int handle;
-        public bool IsCreated => handle != 0;
         public ref T Value => ref BlobTable<Box<T>>.Get(handle).Value;
-        public static BlobAssetReference<T> Null => default;
         public static BlobAssetReference<T> Create(T value) => new BlobAssetReference<T> { handle = BlobTable<Box<T>>.Add(new Box<T> { Value = value }) };
-        public void Dispose() { }
         public bool Equals(BlobAssetReference<T> other) => handle == other.handle;
         public override bool Equals(object obj) => obj is BlobAssetReference<T> o && Equals(o);
         public override int GetHashCode() => handle;
-        public static bool operator ==(BlobAssetReference<T> a, BlobAssetReference<T> b) => a.handle == b.handle;
-        public static bool operator !=(BlobAssetReference<T> a, BlobAssetReference<T> b) => a.handle != b.handle;
     }
 
     public struct BlobBuilder : IDisposable

@@ -2,31 +2,22 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Unity.Jobs;
 
 namespace Unity.Collections
 {
-    public enum Allocator { Invalid = 0, None = 1, Temp = 2, TempJob = 3, Persistent = 4 }
-    public enum NativeArrayOptions { UninitializedMemory = 0, ClearMemory = 1 }
+    public enum Allocator { Temp = 2, TempJob = 3, Persistent = 4 }
 
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Parameter | AttributeTargets.Property)] public sealed class ReadOnlyAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Parameter | AttributeTargets.Property)] public sealed class WriteOnlyAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public sealed class DeallocateOnJobCompletionAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class NativeDisableParallelForRestrictionAttribute : Attribute { }
 
     public struct NativeArray<T> : IDisposable, IEnumerable<T> where T : struct
     {
         T[] array;
-        public NativeArray(int length, Allocator allocator, NativeArrayOptions options = NativeArrayOptions.ClearMemory) { array = new T[length]; }
         public NativeArray(T[] array, Allocator allocator) { this.array = (T[])array.Clone(); }
-        public bool IsCreated => array != null;
         public int Length => array.Length;
         public T this[int index] { get => array[index]; set => array[index] = value; }
         public void Dispose() { array = null; }
-        public JobHandle Dispose(JobHandle inputDeps) { array = null; return inputDeps; }
         public T[] ToArray() => (T[])array.Clone();
-        public void CopyFrom(T[] source) => Array.Copy(source, array, array.Length);
-        public void CopyTo(T[] destination) => Array.Copy(array, destination, array.Length);
         public IEnumerator<T> GetEnumerator() => ((IEnumerable<T>)array).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -35,7 +26,6 @@ namespace Unity.Collections
     {
         internal TKey key;
         internal int next;
-        public int GetEntryIndex() => next - 1;
     }
 
     // A struct over a shared class, so every copy (e.g. one handed to a job) sees the same data.
@@ -55,8 +45,6 @@ namespace Unity.Collections
         Data D => data != null && !data.Disposed ? data : throw new ObjectDisposedException("NativeParallelMultiHashMap", "The container is not created or has been disposed.");
         public bool IsCreated => data != null && !data.Disposed;
         public int Capacity { get => D.Capacity; set => D.Capacity = Math.Max(value, D.Count); }
-        public int Count() => D.Count;
-        public bool IsEmpty => D.Count == 0;
         public void Clear() { D.Map.Clear(); D.Count = 0; }
         public void Add(TKey key, TValue item)
         {
@@ -68,8 +56,6 @@ namespace Unity.Collections
                 if (++d.Count > d.Capacity) d.Capacity = d.Count;
             }
         }
-        public bool ContainsKey(TKey key) => D.Map.ContainsKey(key);
-        public int CountValuesForKey(TKey key) => D.Map.TryGetValue(key, out var l) ? l.Count : 0;
         public bool TryGetFirstValue(TKey key, out TValue item, out NativeParallelMultiHashMapIterator<TKey> it)
         {
             it = new NativeParallelMultiHashMapIterator<TKey> { key = key, next = 0 };
@@ -88,7 +74,6 @@ namespace Unity.Collections
         {
             readonly NativeParallelMultiHashMap<TKey, TValue> map;
             internal ParallelWriter(NativeParallelMultiHashMap<TKey, TValue> map) { this.map = map; }
-            public int Capacity => map.Capacity;
             public void Add(TKey key, TValue item) => map.Add(key, item);
         }
     }

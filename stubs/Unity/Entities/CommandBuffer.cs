@@ -64,8 +64,6 @@ namespace Unity.Entities
         public static Action<EcbPlayback> Set<T>(Entity e, T v) where T : struct, IComponentData => pb => pb.Em.SetComponentData(Live(pb, e), v);
         public static Action<EcbPlayback> Remove<T>(Entity e) where T : struct => pb => pb.Em.RemoveComponent<T>(Live(pb, e));
         public static Action<EcbPlayback> Append<T>(Entity e, T v) where T : struct, IBufferElementData => pb => pb.Em.GetBuffer<T>(Live(pb, e)).Add(v);
-        public static Action<EcbPlayback> SetBuffer<T>(Entity e, List<T> items) where T : struct, IBufferElementData =>
-            pb => pb.Em.SetBuffer(Live(pb, e), items);
     }
 
     public struct EntityCommandBuffer : IDisposable
@@ -73,7 +71,6 @@ namespace Unity.Entities
         internal EcbData data;
         public EntityCommandBuffer(Allocator allocator) { data = new EcbData(); }
         internal EntityCommandBuffer(EcbData data) { this.data = data; }
-        public bool IsCreated => data != null && !data.Disposed;
         public void Dispose() { if (data != null) data.Disposed = true; }
         public void Playback(EntityManager mgr) => data.Playback(mgr);
         public ParallelWriter AsParallelWriter() => new ParallelWriter(data);
@@ -84,15 +81,7 @@ namespace Unity.Entities
         public void AddComponent<T>(Entity e, T component) where T : struct, IComponentData => data.Add(EcbData.AddData(e, component));
         public void AddComponent<T>(Entity e) where T : struct => data.Add(EcbData.AddType<T>(e));
         public void SetComponent<T>(Entity e, T component) where T : struct, IComponentData => data.Add(EcbData.Set(e, component));
-        public void RemoveComponent<T>(Entity e) where T : struct => data.Add(EcbData.Remove<T>(e));
         public void AppendToBuffer<T>(Entity e, T element) where T : struct, IBufferElementData => data.Add(EcbData.Append(e, element));
-        public DynamicBuffer<T> AddBuffer<T>(Entity e) where T : struct, IBufferElementData
-        {
-            var items = new List<T>();
-            data.Add(EcbData.SetBuffer(e, items));
-            return new DynamicBuffer<T>(items);
-        }
-        public DynamicBuffer<T> SetBuffer<T>(Entity e) where T : struct, IBufferElementData => AddBuffer<T>(e);
 
         public struct ParallelWriter
         {
@@ -110,16 +99,9 @@ namespace Unity.Entities
             }
             public void DestroyEntity(int sortKey, Entity e) => data.Add(sortKey, EcbData.Destroy(e));
             public void AddComponent<T>(int sortKey, Entity e, T component) where T : struct, IComponentData => data.Add(sortKey, EcbData.AddData(e, component));
-            public void AddComponent<T>(int sortKey, Entity e) where T : struct => data.Add(sortKey, EcbData.AddType<T>(e));
             public void SetComponent<T>(int sortKey, Entity e, T component) where T : struct, IComponentData => data.Add(sortKey, EcbData.Set(e, component));
             public void RemoveComponent<T>(int sortKey, Entity e) where T : struct => data.Add(sortKey, EcbData.Remove<T>(e));
             public void AppendToBuffer<T>(int sortKey, Entity e, T element) where T : struct, IBufferElementData => data.Add(sortKey, EcbData.Append(e, element));
-            public DynamicBuffer<T> AddBuffer<T>(int sortKey, Entity e) where T : struct, IBufferElementData
-            {
-                var items = new List<T>();
-                data.Add(sortKey, EcbData.SetBuffer(e, items));
-                return new DynamicBuffer<T>(items);
-            }
         }
     }
 }

@@ -2,8 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using System.Runtime.InteropServices;
-using Unity.Collections;
 
 namespace Unity.Entities
 {
@@ -83,14 +81,12 @@ namespace Unity.Entities
         internal readonly World world;
 
         internal EntityManager(World world) { this.world = world; }
-        public World World => world;
 
         internal static IStore NewStore(Type t)
         {
             var gen = typeof(IBufferElementData).IsAssignableFrom(t) ? typeof(Buf<>) : typeof(Box<>);
             return (IStore)Activator.CreateInstance(gen.MakeGenericType(t));
         }
-        internal static bool IsBufferType(Type t) => typeof(IBufferElementData).IsAssignableFrom(t);
 
         internal EntitySlot Slot(Entity e) =>
             e.Index > 0 && e.Index < slots.Count && slots[e.Index].Alive && slots[e.Index].Version == e.Version ? slots[e.Index] : null;
@@ -156,7 +152,6 @@ namespace Unity.Entities
 
         public bool Exists(Entity entity) => Slot(entity) != null;
         public void SetName(Entity entity, string name) => Live(entity).Name = name;
-        public string GetName(Entity entity) => Slot(entity)?.Name ?? "";
 
         public void DestroyEntity(Entity entity)
         {
@@ -167,10 +162,6 @@ namespace Unity.Entities
             order.Remove(s.Node);
             s.Node = null;
             free.Enqueue(entity.Index);
-        }
-        public void DestroyEntity(EntityQuery query)
-        {
-            foreach (var e in query.Matching()) if (Exists(e)) DestroyEntity(e);
         }
 
         public Entity Instantiate(Entity srcEntity)
@@ -184,8 +175,6 @@ namespace Unity.Entities
         }
 
         public bool HasComponent<T>(Entity entity) where T : struct => Slot(entity)?.Comps.ContainsKey(typeof(T)) == true;
-        public bool HasComponent<T>(SystemHandle system) where T : struct => HasComponent<T>(system.m_Entity);
-        public bool HasBuffer<T>(Entity entity) where T : struct, IBufferElementData => HasComponent<T>(entity);
         public bool AddComponent<T>(Entity entity) where T : struct
         {
             var s = Live(entity);
@@ -230,18 +219,12 @@ namespace Unity.Entities
             if (!s.Comps.ContainsKey(typeof(T))) Put(s, typeof(T), new Buf<T>());
             return new DynamicBuffer<T>((Buf<T>)s.Comps[typeof(T)]);
         }
-        internal void SetBuffer<T>(Entity entity, List<T> items)
-        {
-            var s = Live(entity);
-            Put(s, typeof(T), new Buf<T>(items));
-        }
     }
 
     public struct RefRW<T> where T : struct
     {
         readonly Box<T> box;
         internal RefRW(Box<T> box) { this.box = box; }
-        public bool IsValid => box != null;
         public ref T ValueRW => ref box.Value;
         public ref readonly T ValueRO => ref box.Value;
     }
@@ -250,7 +233,6 @@ namespace Unity.Entities
     {
         readonly Box<T> box;
         internal RefRO(Box<T> box) { this.box = box; }
-        public bool IsValid => box != null;
         public ref readonly T ValueRO => ref box.Value;
     }
 
@@ -258,21 +240,10 @@ namespace Unity.Entities
     {
         readonly List<T> list;
         internal DynamicBuffer(List<T> list) { this.list = list; }
-        public bool IsCreated => list != null;
         public int Length => list.Count;
-        public bool IsEmpty => list.Count == 0;
-        public int Capacity { get => list.Capacity; set => list.Capacity = Math.Max(value, list.Count); }
         public T this[int index] { get => list[index]; set => list[index] = value; }
-        public ref T ElementAt(int index)
-        {
-            if ((uint)index >= (uint)list.Count) throw new ArgumentOutOfRangeException(nameof(index));
-            return ref CollectionsMarshal.AsSpan(list)[index];
-        }
         public int Add(T elem) { list.Add(elem); return list.Count - 1; }
-        public void Insert(int index, T elem) => list.Insert(index, elem);
-        public void RemoveAt(int index) => list.RemoveAt(index);
         public void Clear() => list.Clear();
-        public NativeArray<T> ToNativeArray(Allocator allocator) => new NativeArray<T>(list.ToArray(), allocator);
         public Enumerator GetEnumerator() => new Enumerator(list);
         public struct Enumerator
         {
@@ -289,7 +260,6 @@ namespace Unity.Entities
         internal ComponentLookup(EntityManager em) { this.em = em; }
         public T this[Entity entity] { get => em.BoxOf<T>(entity).Value; set => em.BoxOf<T>(entity).Value = value; }
         public bool HasComponent(Entity entity) => em.TryBox<T>(entity) != null;
-        public bool EntityExists(Entity entity) => em.Exists(entity);
         public bool TryGetComponent(Entity entity, out T component)
         {
             var b = em.TryBox<T>(entity);
@@ -297,24 +267,5 @@ namespace Unity.Entities
             return b != null;
         }
         public RefRO<T> GetRefRO(Entity entity) => new RefRO<T>(em.BoxOf<T>(entity));
-        public RefRW<T> GetRefRW(Entity entity) => new RefRW<T>(em.BoxOf<T>(entity));
-        public void Update(ref SystemState state) { }
-        public void Update(SystemBase system) { }
-    }
-
-    public struct BufferLookup<T> where T : struct, IBufferElementData
-    {
-        readonly EntityManager em;
-        internal BufferLookup(EntityManager em) { this.em = em; }
-        public DynamicBuffer<T> this[Entity entity] => new DynamicBuffer<T>(em.BufOf<T>(entity));
-        public bool HasBuffer(Entity entity) => em.StoreOf(entity, typeof(T)) != null;
-        public bool TryGetBuffer(Entity entity, out DynamicBuffer<T> buffer)
-        {
-            var b = em.StoreOf(entity, typeof(T)) as Buf<T>;
-            buffer = new DynamicBuffer<T>(b);
-            return b != null;
-        }
-        public void Update(ref SystemState state) { }
-        public void Update(SystemBase system) { }
     }
 }

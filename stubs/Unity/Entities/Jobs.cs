@@ -11,11 +11,7 @@ namespace Unity.Jobs
     // Jobs run when scheduled, so a handle is always complete.
     public struct JobHandle
     {
-        public bool IsCompleted => true;
         public void Complete() { }
-        public static JobHandle CombineDependencies(JobHandle job0, JobHandle job1) => default;
-        public static JobHandle CombineDependencies(JobHandle job0, JobHandle job1, JobHandle job2) => default;
-        public static void ScheduleBatchedJobs() { }
     }
 }
 
@@ -113,20 +109,9 @@ namespace Unity.Entities
             JobEntityInfo.Of(typeof(T)).Run(job, query);
             return default;
         }
-        public static JobHandle Schedule<T>(this T job) where T : struct, IJobEntity => Go(job, null);
         public static JobHandle Schedule<T>(this T job, JobHandle dependsOn) where T : struct, IJobEntity => Go(job, null);
-        public static JobHandle Schedule<T>(this T job, EntityQuery query) where T : struct, IJobEntity => Go(job, query);
-        public static JobHandle Schedule<T>(this T job, EntityQuery query, JobHandle dependsOn) where T : struct, IJobEntity => Go(job, query);
-        public static JobHandle ScheduleByRef<T>(ref this T job, JobHandle dependsOn) where T : struct, IJobEntity => Go(job, null);
-        public static JobHandle ScheduleByRef<T>(ref this T job, EntityQuery query, JobHandle dependsOn) where T : struct, IJobEntity => Go(job, query);
-        public static JobHandle ScheduleParallel<T>(this T job) where T : struct, IJobEntity => Go(job, null);
         public static JobHandle ScheduleParallel<T>(this T job, JobHandle dependsOn) where T : struct, IJobEntity => Go(job, null);
-        public static JobHandle ScheduleParallel<T>(this T job, EntityQuery query) where T : struct, IJobEntity => Go(job, query);
         public static JobHandle ScheduleParallel<T>(this T job, EntityQuery query, JobHandle dependsOn) where T : struct, IJobEntity => Go(job, query);
         public static JobHandle ScheduleParallelByRef<T>(ref this T job, JobHandle dependsOn) where T : struct, IJobEntity => Go(job, null);
-        public static JobHandle ScheduleParallelByRef<T>(ref this T job, EntityQuery query, JobHandle dependsOn) where T : struct, IJobEntity => Go(job, query);
-        public static void Run<T>(this T job) where T : struct, IJobEntity => Go(job, null);
-        public static void Run<T>(this T job, EntityQuery query) where T : struct, IJobEntity => Go(job, query);
-        public static void RunByRef<T>(ref this T job) where T : struct, IJobEntity => Go(job, null);
     }
 }

@@ -6,9 +6,6 @@ namespace Unity.Burst
     [AttributeUsage(AttributeTargets.All)]
     public sealed class BurstCompileAttribute : Attribute
     {
-        public bool CompileSynchronously { get; set; }
-        public bool DisableSafetyChecks { get; set; }
-        public bool Debug { get; set; }
     }
 }
 

@@ -14,8 +14,6 @@ namespace Unity.Entities
         Default = 0,
         IncludePrefab = 1,
         IncludeDisabledEntities = 2,
-        FilterWriteGroup = 4,
-        IgnoreComponentEnabledState = 8,
         IncludeSystems = 16,
     }
 
@@ -65,12 +63,9 @@ namespace Unity.Entities
         }
 
         public int CalculateEntityCount() => Matching().Count;
-        public int CalculateEntityCountWithoutFiltering() => Matching().Count;
         public bool IsEmpty => Matching().Count == 0;
-        public bool IsEmptyIgnoreFilter => IsEmpty;
         public Entity GetSingletonEntity() => Single("GetSingletonEntity()");
         public T GetSingleton<T>() where T : struct, IComponentData => em.GetComponentData<T>(Single("GetSingleton()"));
-        public DynamicBuffer<T> GetSingletonBuffer<T>(bool isReadOnly = false) where T : struct, IBufferElementData => em.GetBuffer<T>(Single("GetSingletonBuffer()"));
         public void SetSingleton<T>(T value) where T : struct, IComponentData => em.SetComponentData(Single("SetSingleton()"), value);
         public bool TryGetSingletonEntity<T>(out Entity value)
         {
@@ -95,7 +90,6 @@ namespace Unity.Entities
         public NativeArray<Entity> ToEntityArray(Allocator allocator) => new NativeArray<Entity>(Matching().ToArray(), allocator);
         public NativeArray<T> ToComponentDataArray<T>(Allocator allocator) where T : struct, IComponentData =>
             new NativeArray<T>(Matching().Select(e => em.GetComponentData<T>(e)).ToArray(), allocator);
-        public void Dispose() { }
     }
 
     public class SystemAPIQueryBuilder
@@ -108,8 +102,6 @@ namespace Unity.Entities
         public SystemAPIQueryBuilder WithAll<T1, T2>() => WithAll<T1>().WithAll<T2>();
         public SystemAPIQueryBuilder WithAll<T1, T2, T3>() => WithAll<T1, T2>().WithAll<T3>();
         public SystemAPIQueryBuilder WithAllRW<T1>() => WithAll<T1>();
-        public SystemAPIQueryBuilder WithAllRW<T1, T2>() => WithAll<T1, T2>();
-        public SystemAPIQueryBuilder WithNone<T1>() { none.Add(typeof(T1)); return this; }
         public SystemAPIQueryBuilder WithOptions(EntityQueryOptions options) { this.options |= options; return this; }
         public EntityQuery Build() => new EntityQuery(em, all, none, options);
     }
@@ -163,9 +155,6 @@ namespace Unity.Entities
         internal List<Type> extra = new(), none = new();
         internal EntityQueryOptions options;
         internal IEnumerable<Entity> Entities() => QueryItems.Live(em, types, extra, none, options);
-        public TSelf WithAll<T>() { extra.Add(typeof(T)); return (TSelf)this; }
-        public TSelf WithNone<T>() { none.Add(typeof(T)); return (TSelf)this; }
-        public TSelf WithOptions(EntityQueryOptions options) { this.options |= options; return (TSelf)this; }
         internal TOther CopyTo<TOther>(TOther o) where TOther : QueryEnumerableBase<TOther>
         {
             o.em = em; o.types = types; o.extra = extra; o.none = none; o.options = options;
@@ -182,17 +171,6 @@ namespace Unity.Entities
     public sealed class QueryEnumerableWithEntity<T1> : QueryEnumerableBase<QueryEnumerableWithEntity<T1>>, IEnumerable<(T1, Entity)>
     {
         public IEnumerator<(T1, Entity)> GetEnumerator() { foreach (var e in Entities()) yield return (QueryItem<T1>.Read(em, e), e); }
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-    }
-    public sealed class QueryEnumerable<T1, T2> : QueryEnumerableBase<QueryEnumerable<T1, T2>>, IEnumerable<(T1, T2)>
-    {
-        public QueryEnumerableWithEntity<T1, T2> WithEntityAccess() => CopyTo(new QueryEnumerableWithEntity<T1, T2>());
-        public IEnumerator<(T1, T2)> GetEnumerator() { foreach (var e in Entities()) yield return (QueryItem<T1>.Read(em, e), QueryItem<T2>.Read(em, e)); }
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-    }
-    public sealed class QueryEnumerableWithEntity<T1, T2> : QueryEnumerableBase<QueryEnumerableWithEntity<T1, T2>>, IEnumerable<(T1, T2, Entity)>
-    {
-        public IEnumerator<(T1, T2, Entity)> GetEnumerator() { foreach (var e in Entities()) yield return (QueryItem<T1>.Read(em, e), QueryItem<T2>.Read(em, e), e); }
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
     public sealed class QueryEnumerable<T1, T2, T3> : QueryEnumerableBase<QueryEnumerable<T1, T2, T3>>, IEnumerable<(T1, T2, T3)>
@@ -221,29 +199,18 @@ namespace Unity.Entities
         static EntityQuery Q<T>() => new EntityQuery(EM, new[] { typeof(T) }, null, EntityQueryOptions.Default);
         static T Make<T>(T q, params Type[] types) where T : QueryEnumerableBase<T> { q.em = EM; q.types = types; return q; }
 
-        public static TimeData Time => (SystemState.Current?.World ?? World.DefaultGameObjectInjectionWorld).Time;
         public static SystemAPIQueryBuilder QueryBuilder() => new SystemAPIQueryBuilder(EM);
         public static QueryEnumerable<T1> Query<T1>() => Make(new QueryEnumerable<T1>(), QueryItem<T1>.ComponentType);
-        public static QueryEnumerable<T1, T2> Query<T1, T2>() =>
-            Make(new QueryEnumerable<T1, T2>(), QueryItem<T1>.ComponentType, QueryItem<T2>.ComponentType);
         public static QueryEnumerable<T1, T2, T3> Query<T1, T2, T3>() =>
             Make(new QueryEnumerable<T1, T2, T3>(), QueryItem<T1>.ComponentType, QueryItem<T2>.ComponentType, QueryItem<T3>.ComponentType);
 
         public static T GetSingleton<T>() where T : struct, IComponentData => Q<T>().GetSingleton<T>();
         public static Entity GetSingletonEntity<T>() => Q<T>().GetSingletonEntity();
-        public static DynamicBuffer<T> GetSingletonBuffer<T>(bool isReadOnly = false) where T : struct, IBufferElementData => Q<T>().GetSingletonBuffer<T>();
-        public static void SetSingleton<T>(T value) where T : struct, IComponentData => Q<T>().SetSingleton(value);
-        public static bool HasSingleton<T>() => Q<T>().CalculateEntityCount() == 1;
         public static bool TryGetSingleton<T>(out T value) where T : struct, IComponentData => Q<T>().TryGetSingleton(out value);
         public static bool TryGetSingletonEntity<T>(out Entity value) => Q<T>().TryGetSingletonEntity<T>(out value);
         public static bool TryGetSingletonBuffer<T>(out DynamicBuffer<T> value, bool isReadOnly = false) where T : struct, IBufferElementData =>
             Q<T>().TryGetSingletonBuffer(out value);
 
         public static T GetComponent<T>(Entity entity) where T : struct, IComponentData => EM.GetComponentData<T>(entity);
-        public static void SetComponent<T>(Entity entity, T value) where T : struct, IComponentData => EM.SetComponentData(entity, value);
-        public static bool HasComponent<T>(Entity entity) where T : struct => EM.HasComponent<T>(entity);
-        public static DynamicBuffer<T> GetBuffer<T>(Entity entity) where T : struct, IBufferElementData => EM.GetBuffer<T>(entity);
-        public static ComponentLookup<T> GetComponentLookup<T>(bool isReadOnly = false) where T : struct, IComponentData => new ComponentLookup<T>(EM);
-        public static BufferLookup<T> GetBufferLookup<T>(bool isReadOnly = false) where T : struct, IBufferElementData => new BufferLookup<T>(EM);
     }
 }

@@ -9,7 +9,6 @@ using Unity.Jobs;
 namespace Unity.Entities
 {
     public interface ISystem { }
-    public interface ISystemStartStop { }
 
     public struct TimeData
     {
@@ -66,13 +65,10 @@ namespace Unity.Entities
         public World World => world;
         public WorldUnmanaged WorldUnmanaged => world.Unmanaged;
         public SystemHandle SystemHandle => new SystemHandle { m_Entity = entity, m_WorldId = world.id };
-        public void CompleteDependency() => Dependency.Complete();
 
         public void RequireForUpdate<T>() { if (!requiredTypes.Contains(typeof(T))) requiredTypes.Add(typeof(T)); }
-        public void RequireForUpdate(EntityQuery query) { if (!requiredQueries.Contains(query)) requiredQueries.Add(query); }
         public EntityQuery GetEntityQuery(params Type[] types) => world.EntityManager.CreateEntityQuery(types);
         public ComponentLookup<T> GetComponentLookup<T>(bool isReadOnly = false) where T : struct, IComponentData => new ComponentLookup<T>(world.EntityManager);
-        public BufferLookup<T> GetBufferLookup<T>(bool isReadOnly = false) where T : struct, IBufferElementData => new BufferLookup<T>(world.EntityManager);
 
         bool RequirementsHold()
         {
@@ -146,19 +142,10 @@ namespace Unity.Entities
         internal void InvokeOnDestroy() => OnDestroy();
         internal void InvokeOnUpdate() => OnUpdate();
 
-        public void Update() => m_State.Update();
-        public bool Enabled { get => m_State.Enabled; set => m_State.Enabled = value; }
         public JobHandle Dependency { get => m_State.Dependency; set => m_State.Dependency = value; }
         public EntityManager EntityManager => m_State.EntityManager;
-        public World World => m_State.World;
-        public WorldUnmanaged WorldUnmanaged => m_State.WorldUnmanaged;
         public SystemHandle SystemHandle => m_State.SystemHandle;
-        public ref SystemState CheckedStateRef => ref m_State.self;
         protected EntityQuery GetEntityQuery(params Type[] componentTypes) => m_State.GetEntityQuery(componentTypes);
-        protected void RequireForUpdate<T>() => m_State.RequireForUpdate<T>();
-        protected void RequireForUpdate(EntityQuery query) => m_State.RequireForUpdate(query);
-        protected ComponentLookup<T> GetComponentLookup<T>(bool isReadOnly = false) where T : struct, IComponentData => m_State.GetComponentLookup<T>(isReadOnly);
-        protected BufferLookup<T> GetBufferLookup<T>(bool isReadOnly = false) where T : struct, IBufferElementData => m_State.GetBufferLookup<T>(isReadOnly);
     }
 
     public abstract class ComponentSystemGroup : SystemBase
@@ -171,8 +158,6 @@ namespace Unity.Entities
 
         internal IReadOnlyList<SystemState> Ordered { get { if (dirty) SortSystems(); return ordered; } }
         internal void Add(SystemState s) { if (!members.Contains(s)) { members.Add(s); dirty = true; } }
-        public void AddSystemToUpdateList(SystemBase system) => Add(system.m_State);
-        public void AddSystemToUpdateList(SystemHandle system) => Add(World.StateOf(system));
 
         protected override void OnUpdate()
         {
@@ -264,8 +249,6 @@ namespace Unity.Entities
         public struct Singleton : IComponentData
         {
             internal Entity system;
-            public EntityCommandBuffer CreateCommandBuffer(WorldUnmanaged world) =>
-                ((EntityCommandBufferSystem)world.World.StateOf(new SystemHandle { m_Entity = system, m_WorldId = world.World.id }).instance).CreateCommandBuffer();
         }
         protected override void OnCreate()
         {
@@ -278,13 +261,8 @@ namespace Unity.Entities
     {
         readonly World world;
         internal WorldUnmanaged(World world) { this.world = world; }
-        internal World World => world;
-        public bool IsCreated => world != null && world.IsCreated;
-        public string Name => world.Name;
         public TimeData Time => world.Time;
-        public EntityManager EntityManager => world.EntityManager;
         public SystemHandle GetExistingUnmanagedSystem<T>() where T : struct, ISystem => world.GetExistingSystem<T>();
-        public SystemHandle GetExistingUnmanagedSystem(Type type) => world.GetExistingSystem(type);
         public ref SystemState ResolveSystemStateRef(SystemHandle id) => ref world.StateOf(id).self;
     }
 
@@ -293,7 +271,6 @@ namespace Unity.Entities
         static readonly List<World> all = new();
         static int nextId = 1;
         public static World DefaultGameObjectInjectionWorld { get; set; }
-        public static IReadOnlyList<World> All => all;
 
         internal readonly int id;
         internal readonly List<SystemState> systems = new();
@@ -314,7 +291,6 @@ namespace Unity.Entities
             all.Add(this);
         }
         public override string ToString() => Name;
-        public void SetTime(TimeData time) => Time = time;
 
         internal SystemState StateOf(SystemHandle h) =>
             h.m_WorldId == id && byEntity.TryGetValue(h.m_Entity, out var s) && !s.destroyed ? s
@@ -348,10 +324,6 @@ namespace Unity.Entities
             if (!typeof(SystemBase).IsAssignableFrom(type) || type.IsAbstract) throw new ArgumentException($"{type} is not a managed system type.");
             return (SystemBase)GetOrCreate(type).instance;
         }
-        public T GetExistingSystemManaged<T>() where T : SystemBase => Existing(typeof(T))?.instance as T;
-        public SystemBase GetExistingSystemManaged(Type type) => Existing(type)?.instance as SystemBase;
-        public SystemHandle GetOrCreateSystem<T>() where T : struct, ISystem => GetOrCreate(typeof(T)).SystemHandle;
-        public SystemHandle GetOrCreateSystem(Type type) => GetOrCreate(type).SystemHandle;
         public SystemHandle GetExistingSystem<T>() => GetExistingSystem(typeof(T));
         public SystemHandle GetExistingSystem(Type type) => Existing(type)?.SystemHandle ?? SystemHandle.Null;
 

@@ -42,7 +42,6 @@ namespace UnityEngine.InputSystem
         readonly List<InputAction> list = new();
         internal InputActionMap(string name) { this.name = name; }
         public string name { get; }
-        public IReadOnlyList<InputAction> actions => list;
 
         public InputAction AddAction(string name)
         {
@@ -79,7 +78,6 @@ namespace UnityEngine.InputSystem
             if (enabled && inProgress) Release();
             enabled = false;
         }
-        public TValue ReadValue<TValue>() where TValue : struct => Read<TValue>(value);
 
         internal void Press(object v)
         {
@@ -118,8 +116,6 @@ namespace UnityEngine.InputSystem
             readonly int phase;
             internal CallbackContext(InputAction action, object value, int phase) { this.action = action; this.value = value; this.phase = phase; }
             public InputAction action { get; }
-            public bool started => phase == 1;
-            public bool performed => phase == 2;
             public bool canceled => phase == 3;
             public TValue ReadValue<TValue>() where TValue : struct => Read<TValue>(value);
         }

@@ -9,21 +9,6 @@ namespace Unity.Mathematics
     {
         public float x, y;
         public float2(float x, float y) { this.x = x; this.y = y; }
-        public static readonly float2 zero = default;
-        public static float2 operator +(float2 a, float2 b) => new float2(a.x + b.x, a.y + b.y);
-        public static float2 operator -(float2 a, float2 b) => new float2(a.x - b.x, a.y - b.y);
-        public static float2 operator *(float2 a, float2 b) => new float2(a.x * b.x, a.y * b.y);
-        public static float2 operator /(float2 a, float2 b) => new float2(a.x / b.x, a.y / b.y);
-        public static float2 operator +(float2 a, float s) => new float2(a.x + s, a.y + s);
-        public static float2 operator +(float s, float2 a) => a + s;
-        public static float2 operator -(float2 a, float s) => new float2(a.x - s, a.y - s);
-        public static float2 operator -(float s, float2 a) => new float2(s - a.x, s - a.y);
-        public static float2 operator *(float2 a, float s) => new float2(a.x * s, a.y * s);
-        public static float2 operator *(float s, float2 a) => a * s;
-        public static float2 operator /(float2 a, float s) => new float2(a.x / s, a.y / s);
-        public static float2 operator /(float s, float2 a) => new float2(s / a.x, s / a.y);
-        public static float2 operator -(float2 a) => new float2(-a.x, -a.y);
-        public static implicit operator UnityEngine.Vector2(float2 v) => new UnityEngine.Vector2(v.x, v.y);
         public static implicit operator float2(UnityEngine.Vector2 v) => new float2(v.x, v.y);
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "float2({0}f, {1}f)", x, y);
     }
@@ -35,25 +20,12 @@ namespace Unity.Mathematics
         public static readonly float3 zero = default;
         public static float3 operator +(float3 a, float3 b) => new float3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static float3 operator -(float3 a, float3 b) => new float3(a.x - b.x, a.y - b.y, a.z - b.z);
-        public static float3 operator *(float3 a, float3 b) => new float3(a.x * b.x, a.y * b.y, a.z * b.z);
-        public static float3 operator /(float3 a, float3 b) => new float3(a.x / b.x, a.y / b.y, a.z / b.z);
-        public static float3 operator +(float3 a, float s) => new float3(a.x + s, a.y + s, a.z + s);
-        public static float3 operator +(float s, float3 a) => a + s;
-        public static float3 operator -(float3 a, float s) => new float3(a.x - s, a.y - s, a.z - s);
-        public static float3 operator -(float s, float3 a) => new float3(s - a.x, s - a.y, s - a.z);
         public static float3 operator *(float3 a, float s) => new float3(a.x * s, a.y * s, a.z * s);
         public static float3 operator *(float s, float3 a) => a * s;
         public static float3 operator /(float3 a, float s) => new float3(a.x / s, a.y / s, a.z / s);
-        public static float3 operator /(float s, float3 a) => new float3(s / a.x, s / a.y, s / a.z);
         public static float3 operator -(float3 a) => new float3(-a.x, -a.y, -a.z);
-        public static bool3 operator <(float3 a, float3 b) => new bool3(a.x < b.x, a.y < b.y, a.z < b.z);
-        public static bool3 operator >(float3 a, float3 b) => new bool3(a.x > b.x, a.y > b.y, a.z > b.z);
-        public static bool3 operator <=(float3 a, float3 b) => new bool3(a.x <= b.x, a.y <= b.y, a.z <= b.z);
-        public static bool3 operator >=(float3 a, float3 b) => new bool3(a.x >= b.x, a.y >= b.y, a.z >= b.z);
         public static bool3 operator <(float3 a, float s) => new bool3(a.x < s, a.y < s, a.z < s);
         public static bool3 operator >(float3 a, float s) => new bool3(a.x > s, a.y > s, a.z > s);
-        public static bool3 operator <=(float3 a, float s) => new bool3(a.x <= s, a.y <= s, a.z <= s);
-        public static bool3 operator >=(float3 a, float s) => new bool3(a.x >= s, a.y >= s, a.z >= s);
         public static explicit operator int3(float3 v) => new int3((int)v.x, (int)v.y, (int)v.z);
         public static implicit operator UnityEngine.Vector3(float3 v) => new UnityEngine.Vector3(v.x, v.y, v.z);
         public static implicit operator float3(UnityEngine.Vector3 v) => new float3(v.x, v.y, v.z);
@@ -64,30 +36,12 @@ namespace Unity.Mathematics
     {
         public float x, y, z, w;
         public float4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
-        public static readonly float4 zero = default;
         public static float4 operator +(float4 a, float4 b) => new float4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w);
         public static float4 operator -(float4 a, float4 b) => new float4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w);
-        public static float4 operator *(float4 a, float4 b) => new float4(a.x * b.x, a.y * b.y, a.z * b.z, a.w * b.w);
-        public static float4 operator /(float4 a, float4 b) => new float4(a.x / b.x, a.y / b.y, a.z / b.z, a.w / b.w);
-        public static float4 operator +(float4 a, float s) => new float4(a.x + s, a.y + s, a.z + s, a.w + s);
-        public static float4 operator +(float s, float4 a) => a + s;
-        public static float4 operator -(float4 a, float s) => new float4(a.x - s, a.y - s, a.z - s, a.w - s);
-        public static float4 operator -(float s, float4 a) => new float4(s - a.x, s - a.y, s - a.z, s - a.w);
         public static float4 operator *(float4 a, float s) => new float4(a.x * s, a.y * s, a.z * s, a.w * s);
         public static float4 operator *(float s, float4 a) => a * s;
         public static float4 operator /(float4 a, float s) => new float4(a.x / s, a.y / s, a.z / s, a.w / s);
-        public static float4 operator /(float s, float4 a) => new float4(s / a.x, s / a.y, s / a.z, s / a.w);
         public static float4 operator -(float4 a) => new float4(-a.x, -a.y, -a.z, -a.w);
-        public static bool4 operator <(float4 a, float4 b) => new bool4(a.x < b.x, a.y < b.y, a.z < b.z, a.w < b.w);
-        public static bool4 operator >(float4 a, float4 b) => new bool4(a.x > b.x, a.y > b.y, a.z > b.z, a.w > b.w);
-        public static bool4 operator <=(float4 a, float4 b) => new bool4(a.x <= b.x, a.y <= b.y, a.z <= b.z, a.w <= b.w);
-        public static bool4 operator >=(float4 a, float4 b) => new bool4(a.x >= b.x, a.y >= b.y, a.z >= b.z, a.w >= b.w);
-        public static bool4 operator <(float4 a, float s) => new bool4(a.x < s, a.y < s, a.z < s, a.w < s);
-        public static bool4 operator >(float4 a, float s) => new bool4(a.x > s, a.y > s, a.z > s, a.w > s);
-        public static bool4 operator <=(float4 a, float s) => new bool4(a.x <= s, a.y <= s, a.z <= s, a.w <= s);
-        public static bool4 operator >=(float4 a, float s) => new bool4(a.x >= s, a.y >= s, a.z >= s, a.w >= s);
-        public static implicit operator UnityEngine.Vector4(float4 v) => new UnityEngine.Vector4(v.x, v.y, v.z, v.w);
-        public static implicit operator float4(UnityEngine.Vector4 v) => new float4(v.x, v.y, v.z, v.w);
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "float4({0}f, {1}f, {2}f, {3}f)", x, y, z, w);
     }
 
@@ -127,14 +81,6 @@ namespace Unity.Mathematics
             return math.mul(math.mul(new quaternion(0f, sy, 0f, cy), new quaternion(sx, 0f, 0f, cx)), new quaternion(0f, 0f, sz, cz));
         }
 
-        // Rotation taking +z to forward and +y as close as possible to up; inputs need not be unit length.
-        public static quaternion LookRotation(float3 forward, float3 up)
-        {
-            float3 z = math.normalize(forward);
-            float3 x = math.normalize(math.cross(up, z));
-            return FromBasis(x, math.cross(z, x), z);
-        }
-
         public static quaternion LookRotationSafe(float3 forward, float3 up)
         {
             float fl = math.lengthsq(forward), ul = math.lengthsq(up);
@@ -169,14 +115,12 @@ namespace Unity.Mathematics
     {
         public const float PI = 3.14159265358979323846f;
         public const float PI2 = 6.28318530717958647692f;
-        public const float EPSILON = 1.1920928955e-7f;
 
         public static float dot(float3 a, float3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
         public static float dot(float4 a, float4 b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
         public static float3 cross(float3 a, float3 b) => new float3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         public static float lengthsq(float3 v) => dot(v, v);
         public static float length(float3 v) => MathF.Sqrt(dot(v, v));
-        public static float distancesq(float3 a, float3 b) => lengthsq(b - a);
         public static float distance(float3 a, float3 b) => length(b - a);
         // Like the real package, a zero vector gives non-finite components here; use normalizesafe to avoid that.
         public static float3 normalize(float3 v) => v * (1f / MathF.Sqrt(dot(v, v)));
@@ -188,7 +132,6 @@ namespace Unity.Mathematics
         }
 
         public static float sqrt(float x) => MathF.Sqrt(x);
-        public static float abs(float x) => MathF.Abs(x);
         public static float3 abs(float3 v) => new float3(MathF.Abs(v.x), MathF.Abs(v.y), MathF.Abs(v.z));
         public static float min(float a, float b) => a < b ? a : b;
         public static float max(float a, float b) => a > b ? a : b;
@@ -197,12 +140,8 @@ namespace Unity.Mathematics
         public static float3 floor(float3 v) => new float3(MathF.Floor(v.x), MathF.Floor(v.y), MathF.Floor(v.z));
         public static float ceil(float v) => MathF.Ceiling(v);
         public static float radians(float degrees) => degrees * (PI / 180f);
-        public static float degrees(float radians) => radians * (180f / PI);
         public static float sin(float x) => MathF.Sin(x);
         public static float cos(float x) => MathF.Cos(x);
-        public static float acos(float x) => MathF.Acos(x);
-        public static float lerp(float a, float b, float t) => a + t * (b - a);
-        public static float3 lerp(float3 a, float3 b, float t) => a + t * (b - a);
 
         public static bool any(bool3 b) => b.x || b.y || b.z;
         public static bool all(bool3 b) => b.x && b.y && b.z;
@@ -279,12 +218,9 @@ namespace Unity.Mathematics
             return s * 0x2C1B3C6Du; // odd multiplier spreads the low bits into the high ones
         }
 
-        public uint NextUInt() => Step();
         public int NextInt() => (int)Step();
-        public int NextInt(int min, int max) => max <= min ? min : (int)(min + (long)(((ulong)Step() * (ulong)(uint)((long)max - min)) >> 32));
         public float NextFloat() => (Step() >> 8) * (1f / 16777216f);
         public float NextFloat(float min, float max) => min + NextFloat() * (max - min);
-        public float3 NextFloat3() => new float3(NextFloat(), NextFloat(), NextFloat());
         public float3 NextFloat3Direction()
         {
             float z = NextFloat() * 2f - 1f, phi = NextFloat() * math.PI2, r = MathF.Sqrt(MathF.Max(0f, 1f - z * z));

@@ -10,7 +10,6 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         internal List<Delegate> calls = new();
-        public void RemoveAllListeners() => calls.Clear();
         // Instantiate copies an event with its own list of the same listeners; a listener on an
         // object inside the cloned hierarchy is pointed at that object's clone, as a scene's wiring is.
         internal UnityEventBase CloneEvent(Func<object, object> remap)
@@ -25,7 +24,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) { if (call != null) calls.Add(call); }
-        public void RemoveListener(UnityAction call) => calls.RemoveAll(d => d.Equals(call));
         public void Invoke() { foreach (UnityAction a in calls.ToArray()) a(); }
     }
 

@@ -17,7 +17,6 @@ namespace UnityEngine
         internal static bool Dead(Object o) => o is null || o.destroyed;
         public static bool operator ==(Object a, Object b) => Dead(a) || Dead(b) ? Dead(a) && Dead(b) : ReferenceEquals(a, b);
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object o) => !Dead(o);
         public override string ToString() => destroyed ? "null" : $"{name} ({GetType().FullName})";
 
         public static void Destroy(Object obj) { if (!Dead(obj)) EngineHost.QueueDestroy(obj); }
@@ -64,7 +63,6 @@ namespace UnityEngine
         internal GameObject Root { get { var t = transform; while (t.parentT is not null) t = t.parentT; return t.go; } }
         internal bool IsLive => !destroyed && !dying && Root.kind != RootKind.Asset;
 
-        public bool activeSelf => active;
         public bool activeInHierarchy => active && (transform.parentT is null || transform.parentT.go.activeInHierarchy);
         public void SetActive(bool value)
         {
@@ -126,15 +124,12 @@ namespace UnityEngine
         public Transform transform => go?.transform;
         public override string name { get => go is null ? base.name : go.name; set { if (go is null) base.name = value; else go.name = value; } }
         public T GetComponent<T>() => go.GetComponent<T>();
-        public T[] GetComponents<T>() => go.GetComponents<T>();
-        public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
         public bool TryGetComponent<T>(out T component) => go.TryGetComponent(out component);
     }
 
     public class Behaviour : Component
     {
         internal bool en = true;
-        public bool enabled { get => en; set { if (en == value) return; en = value; EngineHost.Refresh(this); } }
     }
 
     public class MonoBehaviour : Behaviour

@@ -27,7 +27,6 @@ namespace UnityEngine
         public void SetColor(string name, Color value) => colors[name] = value;
         public Color GetColor(string name) => colors.TryGetValue(name, out var v) ? v : default;
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
     }
 
     public class Renderer : Component
@@ -58,7 +57,6 @@ namespace UnityEngine
             mats = a;
             own = true;
         }
-        public Material[] materials { get => (Material[])mats.Clone(); set { mats = (Material[])value.Clone(); own = false; } }
         public void SetMaterials(List<Material> materials) { mats = materials.ToArray(); own = false; }
     }
 
@@ -78,7 +76,6 @@ namespace UnityEngine
             Array.Copy(positions, a, Math.Min(positions.Length, a.Length));
             points = a;
         }
-        public Vector3 GetPosition(int index) => points[index];
     }
 
     public enum CursorLockMode { None, Locked, Confined }
@@ -108,7 +105,6 @@ namespace UnityEngine
     {
         readonly Keyframe[] k;
         public AnimationCurve(params Keyframe[] keys) { k = (keys ?? new Keyframe[0]).OrderBy(x => x.time).ToArray(); }
-        public Keyframe[] keys => (Keyframe[])k.Clone();
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
             => new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
         public float Evaluate(float time)
