@@ -25,7 +25,6 @@ namespace Unity.Entities
     public struct Disabled : IComponentData { }
 
     [AttributeUsage(AttributeTargets.Parameter)] public sealed class EntityIndexInQueryAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Parameter)] public sealed class ChunkIndexInQueryAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
     public sealed class WithAllAttribute : Attribute { public Type[] Types; public WithAllAttribute(params Type[] types) { Types = types; } }
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct)]
@@ -38,7 +37,6 @@ namespace Unity.Entities
     public sealed class UpdateBeforeAttribute : Attribute { public Type SystemType; public UpdateBeforeAttribute(Type systemType) { SystemType = systemType; } }
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct, AllowMultiple = true)]
     public sealed class UpdateAfterAttribute : Attribute { public Type SystemType; public UpdateAfterAttribute(Type systemType) { SystemType = systemType; } }
-    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct)] public sealed class DisableAutoCreationAttribute : Attribute { }
 
     // Per-entity storage: a component value lives in a Box<T>, a buffer in a Buf<T> (a List<T>).
     internal interface IStore { IStore Clone(); object Get(); void Set(object value); object Ref(bool readWrite); }
@@ -67,7 +65,6 @@ namespace Unity.Entities
     {
         public int Version;
         public bool Alive, IsSystem;
-        public string Name;
         public readonly Dictionary<Type, IStore> Comps = new();
         public LinkedListNode<int> Node;
     }
@@ -115,7 +112,6 @@ namespace Unity.Entities
             s.Version++;
             s.Alive = true;
             s.IsSystem = isSystem;
-            s.Name = null;
             s.Node = order.AddLast(idx);
             return new Entity { Index = idx, Version = s.Version };
         }
@@ -138,20 +134,15 @@ namespace Unity.Entities
             if (types != null) foreach (var t in types) if (!s.Comps.ContainsKey(t)) Put(s, t, NewStore(t));
             return e;
         }
-        public Entity CreateSingleton<T>(string name = null) where T : struct, IComponentData => CreateSingleton(default(T), name);
-        public Entity CreateSingleton<T>(T data, string name = null) where T : struct, IComponentData
+        public Entity CreateSingleton<T>() where T : struct, IComponentData
         {
             if (new EntityQuery(this, new[] { typeof(T) }, null, EntityQueryOptions.IncludeSystems).CalculateEntityCount() > 0)
                 throw new InvalidOperationException($"A singleton of {typeof(T)} already exists.");
-            var e = CreateEntity(typeof(T));
-            SetComponentData(e, data);
-            if (name != null) slots[e.Index].Name = name;
-            return e;
+            return CreateEntity(typeof(T));
         }
         public EntityQuery CreateEntityQuery(params Type[] types) => new EntityQuery(this, types, null, EntityQueryOptions.Default);
 
         public bool Exists(Entity entity) => Slot(entity) != null;
-        public void SetName(Entity entity, string name) => Live(entity).Name = name;
 
         public void DestroyEntity(Entity entity)
         {

@@ -43,7 +43,7 @@ namespace Unity.Entities
                 var p = ps[i];
                 var t = p.ParameterType.IsByRef ? p.ParameterType.GetElementType() : p.ParameterType;
                 var def = t.IsGenericType ? t.GetGenericTypeDefinition() : null;
-                if (p.IsDefined(typeof(EntityIndexInQueryAttribute)) || p.IsDefined(typeof(ChunkIndexInQueryAttribute))) kinds[i] = Kind.Index;
+                if (p.IsDefined(typeof(EntityIndexInQueryAttribute))) kinds[i] = Kind.Index;
                 else if (t == typeof(Entity)) kinds[i] = Kind.Entity;
                 else if (def == typeof(DynamicBuffer<>)) { kinds[i] = Kind.Buffer; comps[i] = t.GetGenericArguments()[0]; }
                 else if (def == typeof(RefRW<>)) { kinds[i] = Kind.RW; comps[i] = t.GetGenericArguments()[0]; }

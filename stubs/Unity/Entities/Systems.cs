@@ -302,7 +302,6 @@ namespace Unity.Entities
         {
             var st = new SystemState(this, t);
             st.entity = EntityManager.NewEntity(isSystem: true);
-            EntityManager.SetName(st.entity, t.Name);
             st.instance = t.IsValueType ? Activator.CreateInstance(t) : Activator.CreateInstance(t, nonPublic: true);
             if (st.instance is SystemBase sb) sb.m_State = st;
             systems.Add(st);
@@ -373,7 +372,7 @@ namespace Unity.Entities
 
         static bool IsSystemType(Type t)
         {
-            if (t.IsAbstract || t.IsInterface || t.ContainsGenericParameters || t.IsDefined(typeof(DisableAutoCreationAttribute), false)) return false;
+            if (t.IsAbstract || t.IsInterface || t.ContainsGenericParameters) return false;
             if (t.IsValueType) return typeof(ISystem).IsAssignableFrom(t);
             return typeof(SystemBase).IsAssignableFrom(t) &&
                    t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
