@@ -275,8 +275,8 @@ public static class Scenes
             boids.Add(new LevelSettings.BoidTypeSettings { prefab = Prefab(type + "Boid"), settings = BoidSettings(type) });
         swarm.boids = boids.ToArray();
 
-        Baking.Bake(World.DefaultGameObjectInjectionWorld, bullets.gameObject, Find<TurretAuthoring>(), Find<BuildingAuthor>(), Find<ParticleBacker>(),
-            Find<AudioAuthoring>(), asteroids.gameObject, swarm.gameObject);
+        Baking.Bake(World.DefaultGameObjectInjectionWorld, authoringObjects.ToArray());
+        authoringObjects.Clear();
     }
 
     static readonly List<GameObject> authoringObjects = new List<GameObject>();
@@ -288,7 +288,6 @@ public static class Scenes
         return component;
     }
 
-    static GameObject Find<T>() where T : MonoBehaviour => authoringObjects.FindLast(o => o.GetComponent<T>() != null);
 
     static BoidSettingData BoidSettings(BoidType type)
     {
