@@ -63,13 +63,20 @@ public class StructurePlacementHelper : MonoBehaviour
     }
 
     /// <summary>
-    /// Asks for the spawn only on a found, free mounting point.
+    /// Asks for the spawn only on a found, free mounting point and while the bank covers the cost;
+    /// a short bank drops the choice.
     /// </summary>
     void RequestPlacement()
     {
         var bridge = entityManager.GetComponentData<AsteroidInteractionBridge>(interactionSystem);
         if (selectedBuilding == null || !bridge.FoundAstroid || bridge.spawnInfo.mountingPointData.filled)
             return;
+        if (!ECSUtils.TryFindSingleton(out Resources.ResourceBank bank) ||
+            !Resources.ResourceManagerUtils.CheckCost(ref bank, ref selectedBuilding.costs))
+        {
+            CancelPlacement();
+            return;
+        }
         bridge.spawnInfo.SpawnBuilding = true;
         bridge.spawnInfo.BuildingType = selectedBuilding.buildingType;
         bridge.spawnInfo.buildingClassType = selectedBuilding.buildingClassType;

@@ -41,8 +41,9 @@ public class FlightTests
         Assert.True(Play.All<BulletData>().Count(b => b.entityType == EntityTypes.PlayerBullet) >= 4);
         Assert.True(Play.Obj("ShootingSound").GetComponent<AudioSource>().pitch > 0.7f);
 
-        shooter.SetHeat(0.999f);
-        Play.Do("frames 12");
+        Play.Seconds(6.5f);
+        Assert.False(shooter._isReloading);
+        Play.Seconds(1);
         Assert.True(shooter._isReloading);
         Assert.Equal(1, Play.Obj("OverheatSound").GetComponent<AudioSource>().PlayCount);
         fired = Play.Single<GameStats>().BulletsFired;
@@ -119,6 +120,7 @@ public class FlightTests
 
         Play.Do("click LaunchButton");
         Play.Seconds(1.5f);
+        Assert.True(Vector3.Angle(Vector3.forward, plane.transform.forward) < 2);
         Assert.NotNull(Play.Obj("ActionMode"));
         Assert.NotNull(Play.Obj("Hangar"));
         Assert.Equal("Main Camera", Camera.main.name);

@@ -132,5 +132,12 @@ public class StrategyTests
         Assert.Equal(1, Play.Count<BuildingComponentData>());
         Play.Seconds(1);
         Assert.InRange(Play.Single<ResourceBank>().Resources0 - bank.Resources0, 1.9, 2.1);
+
+        Play.Pending(ResourceType.Resources0, -Play.Single<ResourceBank>().Resources0);
+        var second = Play.Entities.CreateEntityQuery(typeof(MountingPointComponentData)).ToEntityArray(Unity.Collections.Allocator.Temp)[1];
+        Play.Get<OrbitCam>().target = Play.Entities.GetComponentData<LocalTransform>(second).Position;
+        Play.Do("frames 2", "press Place", "release Place", "frames 2");
+        Assert.Equal(1, Play.Count<BuildingComponentData>());
+        Assert.InRange(Play.Single<ResourceBank>().Resources0, 0, 1);
     }
 }

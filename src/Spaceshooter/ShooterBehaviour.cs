@@ -80,9 +80,9 @@ namespace Spaceshooter
                             BulletSpeed, MaxBulletRange);
                 }
 
-                // Heat rises by frame time over MaxBurstTime, so continuous fire reaches 1 after
-                // about MaxBurstTime seconds.
-                _currentWeaponHeat += Time.deltaTime / MaxBurstTime;
+                // Each shot adds the time it stands for over MaxBurstTime, so continuous fire
+                // reaches 1 after about MaxBurstTime seconds whatever the frame rate.
+                _currentWeaponHeat += Mathf.Max(Time.deltaTime, _timeBetweenShots) / MaxBurstTime;
                 OnFireEvent?.Invoke();
                 timeSinceShot = 0;
             }

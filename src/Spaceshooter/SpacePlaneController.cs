@@ -125,9 +125,9 @@ namespace Spaceshooter
 
 			if (spaceInput != null)
 			{
-				TurnTowardsTargetDirection = transform.position + (rot * Vector3.forward);
+				TurnTowardsTargetDirection = rot * Vector3.forward;
 
-				spaceInput._cursorPos = TurnTowardsTargetDirection;
+				spaceInput._cursorPos = transform.position + TurnTowardsTargetDirection;
 
 				Camera.main.transform.position = transform.position - (rot * Vector3.forward * 25) + (transform.up * 5);
 				Camera.main.transform.rotation = Quaternion.LookRotation(TurnTowardsTargetDirection);
