@@ -52,6 +52,7 @@ public class AsteroidAuthor : MonoBehaviour
             var spawnAreaData = new AsteroidAreaComponentData
             {
                 Center = authoring.transform.position,
+                Rotation = authoring.transform.rotation,
                 SpawnArea = new float3(authoring.torusRadius, authoring.ellipseMajorAxis, authoring.ellipseMinorAxis),
                 SpawnAmmount = authoring.AsteroidAmmount,
                 ScaleRange = authoring.ScaleRange,
@@ -182,9 +183,9 @@ partial struct AsteroidSpawnSystem : ISystem
                     // Radial offset is scaled by the major axis along the ring direction and
                     // vertical offset by the minor axis, matching the gizmo's ellipse. Example:
                     // radius 5, major 1, minor 0.5, direction (1,0,0), disc point (0.5,0.5) gives
-                    // (5.5, 0.25, 0) plus Center.
+                    // (5.5, 0.25, 0), turned by the authoring rotation as the gizmo is, plus Center.
                     var zeWert = new float3(asteroidAreaComponent.SpawnArea.y * einheit.x * zufallspunkt.x, asteroidAreaComponent.SpawnArea.z * zufallspunkt.y, asteroidAreaComponent.SpawnArea.y * einheit.z * zufallspunkt.x);
-                    float3 spawnPosition = einheit * asteroidAreaComponent.SpawnArea.x + zeWert + asteroidAreaComponent.Center;
+                    float3 spawnPosition = math.rotate(asteroidAreaComponent.Rotation, einheit * asteroidAreaComponent.SpawnArea.x + zeWert) + asteroidAreaComponent.Center;
                     var spawnEntity = ecb.Instantiate(prefabElement.Prefab);
                     var rotation = quaternion.Euler(rng.NextFloat(0, 2 * math.PI), rng.NextFloat(0, 2 * math.PI), rng.NextFloat(0, 2 * math.PI));
                     var scaleValue = rng.NextFloat(asteroidAreaComponent.ScaleRange.x, asteroidAreaComponent.ScaleRange.y);

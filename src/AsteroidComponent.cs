@@ -19,6 +19,7 @@ public struct AsteroidAreaComponentData : IComponentData
 {
     public float3 SpawnArea;
     public float3 Center;
+    public quaternion Rotation;
     public int SpawnAmmount;
     public float2 ScaleRange;
     public bool DoSpawn;

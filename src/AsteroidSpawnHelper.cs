@@ -26,7 +26,7 @@ public class AsteroidSpawnHelper : MonoBehaviour
         var world = World.DefaultGameObjectInjectionWorld;
 
         var systemHandle = world.Unmanaged.GetExistingUnmanagedSystem<AsteroidSpawnSystem>();
-        var system = world.Unmanaged.ResolveSystemStateRef(systemHandle);
+        ref var system = ref world.Unmanaged.ResolveSystemStateRef(systemHandle);
         system.Enabled = true;
 
         hasRun = true;

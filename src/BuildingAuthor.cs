@@ -25,7 +25,7 @@ public class BuildingAuthor : MonoBehaviour
             // minus 1.
             foreach (var prefabEntity in authoring.buildings)
             {
-                var entity1 = GetEntity(prefabEntity.BuildingPrefab, TransformUsageFlags.Renderable);
+                var entity1 = GetEntity(prefabEntity.BuildingPrefab, TransformUsageFlags.Dynamic);
                 prefabEntitiesList.Add(new BuildingPrefabComponentData
                     {
                         Prefab = entity1,

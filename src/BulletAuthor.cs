@@ -103,9 +103,10 @@ public static class BulletSpawner
         });
 
 
-        // This overload uses radius 2 and leaves collisionTagData unset on the hash grid entry.
-        ecb.AddComponent(bullet,new CollisionTagData { entityType = spawnData.entityType,radius=2f});
-        ecb.AddComponent(bullet, new HashGridEntity { entityType = spawnData.entityType, Position = position });
+        // This overload uses radius 2; the hash grid entry holds the same tag.
+        var collisionTag = new CollisionTagData { entityType = spawnData.entityType, radius = 2f };
+        ecb.AddComponent(bullet, collisionTag);
+        ecb.AddComponent(bullet, new HashGridEntity { entityType = spawnData.entityType, Position = position, collisionTagData = collisionTag });
 
         // The entity is deferred and only valid as a target within this same command buffer until
         // playback.

@@ -64,6 +64,7 @@ public partial struct BulletSystem : ISystem
             data.lifeTime -= deltaTime;
             // Frame distance, e.g. speed 20 at 0.05 s gives 1 unit.
             data._FrameDistTraveld = data.flightSpeed * deltaTime;
+            data.previousPos = transform.Position;
             ecBuffer.SetComponent(entityIndexInQuery, entity, data);
 
             // Explosions age and expire like bullets but never move.
@@ -72,9 +73,6 @@ public partial struct BulletSystem : ISystem
                 return;
             }
 
-            // The previous position is set after data was already queued, so it only lives in the
-            // job's local copy.
-            data.previousPos = transform.Position;
             transform.Position += data.dir * data.flightSpeed * deltaTime;
             ecBuffer.SetComponent(entityIndexInQuery, entity, transform);
             hashable.Position = transform.Position;

@@ -81,7 +81,8 @@ public partial class HashGrid : SystemBase
             {
                 entity = entity,
                 entityType = hashEntity.entityType,
-                pos = hashEntity.Position
+                pos = hashEntity.Position,
+                collisionTagData = hashEntity.collisionTagData
             });
         }
     }

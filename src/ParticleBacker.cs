@@ -19,7 +19,7 @@ public class ParticleBacker:MonoBehaviour
                 
                 buffer.Add(new ParticalSystemComponentData
                 {
-                particlePrefab = GetEntity(item,TransformUsageFlags.Renderable)
+                particlePrefab = GetEntity(item,TransformUsageFlags.Dynamic)
 
             });   
 

@@ -152,9 +152,15 @@ public class PlayerBridge : MonoBehaviour
         healthECS.CurrentHealth = health;
         eManager.SetComponentData(playerEntity, healthECS);
         // CurrentHealth is updated here too, so the next Update sees no change and raises no
-        // second event.
+        // second event; a drop to zero or below raises death here instead.
+        bool dies = !hasDiead && health != CurrentHealth && health <= 0;
         CurrentHealth = health;
         OnHealthChange?.Invoke(Mathf.Clamp01((float)health / MaxHealth));
+        if (dies)
+        {
+            hasDiead = true;
+            OnDeath?.Invoke();
+        }
     }
 
     public void DamageHealth(int damage)

@@ -68,7 +68,7 @@ public partial struct ShooterSpawnerSystem : ISystem
     float3 RandomizedDirection(float3 forward, float maxInaccuracy, Random rng)
     {
         var max_a = rng.NextFloat() * maxInaccuracy;
-        var delta_rot = quaternion.Euler(rng.NextFloat3Direction() * max_a / 180f);
+        var delta_rot = quaternion.Euler(rng.NextFloat3Direction() * max_a * math.PI / 180f);
         return math.rotate(delta_rot, forward);
     }
 }

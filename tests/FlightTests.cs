@@ -40,6 +40,9 @@ public class FlightTests
         Assert.True(fired >= 4);
         Assert.True(Play.All<BulletData>().Count(b => b.entityType == EntityTypes.PlayerBullet) >= 4);
         Assert.True(Play.Obj("ShootingSound").GetComponent<AudioSource>().pitch > 0.7f);
+        var shot = Play.Entities.CreateEntityQuery(typeof(BulletData)).ToEntityArray(Unity.Collections.Allocator.Temp)[0];
+        var data = Play.Entities.GetComponentData<BulletData>(shot);
+        Assert.Equal(data.flightSpeed / 60, Unity.Mathematics.math.distance(data.previousPos, Play.Entities.GetComponentData<Unity.Transforms.LocalTransform>(shot).Position), 2);
 
         Play.Seconds(6.5f);
         Assert.False(shooter._isReloading);
@@ -89,6 +92,8 @@ public class FlightTests
         Assert.Null(Play.Obj("DeathVfx(Clone)"));
         Play.Seconds(2);
         Assert.NotNull(Play.Obj("StrategyMode"));
+        bridge.DamageHealth(500);
+        Assert.False(input.takingInputs);
     }
 
     [Fact]

@@ -97,6 +97,12 @@ public class WorldTests
         Play.Game();
         var player = Play.Get<SpacePlaneController>().transform;
         Swarm(BoidType.SLOW, player.position + new Vector3(0, 0, 120), 3);
+        Play.Do("frames 1");
+        var boid = Play.Entities.CreateEntityQuery(typeof(BoidComponent)).ToEntityArray(Unity.Collections.Allocator.Temp)[0];
+        HashGrid.GridMap.TryGetFirstValue(HashGrid.Hash(Play.Entities.GetComponentData<HashGridEntity>(boid).Position), out var entry, out var it);
+        while (entry.entity != boid)
+            HashGrid.GridMap.TryGetNextValue(out entry, ref it);
+        Assert.Equal(8, entry.collisionTagData.radius);
         Play.Do("press Shoot");
         Play.Seconds(1.5f);
         Play.Do("release Shoot");

@@ -72,8 +72,9 @@ namespace Collision {
                 gameStatsHolder = gameStatsHolder
             };
             // The job reads the shared grid map, so it is chained on the incoming dependency
-            // rather than run standalone.
-            state.Dependency = collisionJob.ScheduleParallel(CollidableQuery, state.Dependency);
+            // rather than run standalone. It runs as one job, so its single copy of the stats
+            // counts every hit of the frame.
+            state.Dependency = collisionJob.Schedule(CollidableQuery, state.Dependency);
 
             // The command buffer system must wait for this job before playing back the kills,
             // damage and explosions it recorded.
@@ -242,8 +243,9 @@ namespace Collision {
                                 ecBuffer.AddComponent<KillAbleData>(sortKey, entity, new KillAbleData { KilledEntity = EntityTypes.Explosion, KilledBy = colliderData.entityType });
                                 Entity explosion = ecBuffer.CreateEntity(sortKey);
                                 ecBuffer.AddComponent(sortKey, explosion, otherTransform);
-                                ecBuffer.AddComponent(sortKey, explosion, new CollisionTagData { entityType = EntityTypes.Explosion, radius = bulletatr.bulletDamageArea });
-                                ecBuffer.AddComponent(sortKey, explosion, new HashGridEntity { entityType = EntityTypes.Explosion, Position = otherTransform.Position });
+                                var explosionTag = new CollisionTagData { entityType = EntityTypes.Explosion, radius = bulletatr.bulletDamageArea };
+                                ecBuffer.AddComponent(sortKey, explosion, explosionTag);
+                                ecBuffer.AddComponent(sortKey, explosion, new HashGridEntity { entityType = EntityTypes.Explosion, Position = otherTransform.Position, collisionTagData = explosionTag });
                                 // The explosion's BulletData type is Explosion. This keeps it out
                                 // of the swept test above and lets enemies read its damage value.
                                 ecBuffer.AddComponent(sortKey, explosion, new BulletData { entityType = EntityTypes.Explosion, bulletDamage = bulletatr.bulletDamage, bulletDamageArea = bulletatr.bulletDamageArea, dir = bulletatr.dir, flightSpeed = 0.00001f, lifeTime = 0.1f });

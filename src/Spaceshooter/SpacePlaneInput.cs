@@ -3,7 +3,7 @@ using UnityEngine.InputSystem;
 
 namespace Spaceshooter
 {
-	[RequireComponent(typeof(SpacePlaneInput))]
+	[RequireComponent(typeof(SpacePlaneController))]
 	[RequireComponent(typeof(ShooterBehaviour))]
 	public class SpacePlaneInput : MonoBehaviour
 	{

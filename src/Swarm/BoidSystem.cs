@@ -157,7 +157,7 @@ namespace Swarm
             EntityCommandBuffer ec = ecSystem.CreateCommandBuffer();
             EntityCommandBuffer.ParallelWriter ecBuffer = ec.AsParallelWriter();
             // sound stuff
-            if (!SystemAPI.TryGetSingletonBuffer<AudioClipElement>(out var sounds, false)) return;
+            if (!SystemAPI.TryGetSingletonBuffer<AudioClipElement>(out var sounds, false)) { allRoidTrans.Dispose(); return; }
 
             var BoidUnitJob = new BoidUnitJob()
             {

@@ -72,7 +72,7 @@ namespace Swarm
                 ecBuffer.AddComponent(entity, new HashGridEntity()
                 {
                     entityType = EntityTypes.Enemy,
-                    Position = spawner.spawnCenter + randomDir * spawnDist,
+                    Position = spawner.spawnCenter + randomDir * spawnDist + posDiff,
                     collisionTagData = tagData,
                 }); 
                 // Forward plus a 0.25-length random vector gives each unit a slightly spread

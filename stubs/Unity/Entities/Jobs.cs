@@ -110,6 +110,7 @@ namespace Unity.Entities
             return default;
         }
         public static JobHandle Schedule<T>(this T job, JobHandle dependsOn) where T : struct, IJobEntity => Go(job, null);
+        public static JobHandle Schedule<T>(this T job, EntityQuery query, JobHandle dependsOn) where T : struct, IJobEntity => Go(job, query);
         public static JobHandle ScheduleParallel<T>(this T job, JobHandle dependsOn) where T : struct, IJobEntity => Go(job, null);
         public static JobHandle ScheduleParallel<T>(this T job, EntityQuery query, JobHandle dependsOn) where T : struct, IJobEntity => Go(job, query);
         public static JobHandle ScheduleParallelByRef<T>(ref this T job, JobHandle dependsOn) where T : struct, IJobEntity => Go(job, null);
