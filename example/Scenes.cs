@@ -40,8 +40,8 @@ public static class Scenes
         var instructions = Obj("InstructionsPanel", canvas, false);
         Button(instructions, "CloseInstructionsButton");
         var settings = Obj("SettingsPanel", canvas, false);
-        var closeSettings = Button(settings, "CloseSettingsButton");
-        Add<MainMenuUiDocScript>(canvas, "instructionsContainerImg", instructions, "settingsContainerImg", settings, "closeSettingsBtn", closeSettings);
+        Button(settings, "CloseSettingsButton");
+        Add<MainMenuUiDocScript>(canvas, "instructionsContainerImg", instructions, "settingsContainerImg", settings);
     }
 
     static void GameOver()
@@ -238,8 +238,8 @@ public static class Scenes
         Button(pauseCanvas, "EndGameButton");
         Button(pauseCanvas, "SettingsButton");
         var pauseSettings = Obj("SettingsPanel", pauseCanvas, false);
-        var closePauseSettings = Button(pauseSettings, "CloseSettingsButton");
-        var pauseMenu = Add<GamePausedUIDocScript>(pauseCanvas, "settingsContainerImg", pauseSettings, "closeSettingsBtn", closePauseSettings);
+        Button(pauseSettings, "CloseSettingsButton");
+        var pauseMenu = Add<GamePausedUIDocScript>(pauseCanvas, "settingsContainerImg", pauseSettings);
         Obj("MenuToggle").AddComponent<GameSceneToggleMenuScript>().gamePausedCanvas = pauseMenu;
     }
 

@@ -48,18 +48,19 @@ public class GamePausedUIDocScript : MonoBehaviour
     }
     
     /// <summary>
-    /// Opens the settings panel. The close button is looked up and wired only when the field is
-    /// already assigned.
+    /// Opens the settings panel. The close button is looked up when the field is not assigned, and
+    /// wired once.
     /// </summary>
     public void onClickSettingsBtn()
     {
         settingsContainerImg.SetActive(true);
 
-        if (closeSettingsBtn != null)
+        if (closeSettingsBtn == null)
         {
             closeSettingsBtn = GameObject.Find("CloseSettingsButton").GetComponent<Button>();
-            closeSettingsBtn.onClick.AddListener(closeSettings);
         }
+        closeSettingsBtn.onClick.RemoveListener(closeSettings);
+        closeSettingsBtn.onClick.AddListener(closeSettings);
     }
     
     /// <summary>

@@ -32,6 +32,12 @@ public class InputBridge : MonoBehaviour
     }
 
 
+    void OnDestroy()
+    {
+        // Disabled actions raise no callbacks, so nothing reaches this object once it is gone.
+        inputs?.Disable();
+    }
+
     // Update is called once per frame
     void Update()
     {

@@ -41,8 +41,8 @@ public class InteractionMethodToggle : MonoBehaviour
         ActionActive = true;
         StrategyMode.SetActive(false);
         ActionMode.SetActive(true);
-        // ApplyMethod runs twice, around ToggleMenuMode. Note that ApplyMethod sets the cursor
-        // visible in action mode, while the line above hides it.
+        // ApplyMethod runs twice, around ToggleMenuMode; in action mode it hides the cursor as
+        // the line below does.
         UIStateMgmtScript.GetSingleton().SetCursor(false, CursorLockMode.Locked);
         ApplyMethod();
         UIStateMgmtScript.GetSingleton().ToggleMenuMode(false);
@@ -162,13 +162,13 @@ public class InteractionMethodToggle : MonoBehaviour
         {
             StrategyMode.SetActive(false);
             ActionMode.SetActive(true);
-            UIStateMgmtScript.GetSingleton().SetCursor(true, CursorLockMode.Locked);
+            UIStateMgmtScript.GetSingleton().SetCursor(false, CursorLockMode.Locked);
         }
         else
         {
             ActionMode.SetActive(false);
             StrategyMode.SetActive(true);
-            UIStateMgmtScript.GetSingleton().SetCursor(false, CursorLockMode.Confined);
+            UIStateMgmtScript.GetSingleton().SetCursor(true, CursorLockMode.Confined);
         }
     }
 }

@@ -124,12 +124,13 @@ public class MainMenuUiDocScript : MonoBehaviour
     {
         settingsContainerImg.SetActive(true);
         
-        // The close-settings button is looked up and wired only when the field is already set.
-        if (closeSettingsBtn != null)
+        // The close-settings button is looked up when the field is not set, and wired once.
+        if (closeSettingsBtn == null)
         {
             closeSettingsBtn = GameObject.Find("CloseSettingsButton").GetComponent<Button>();
-            closeSettingsBtn.onClick.AddListener(closeSettings);
         }
+        closeSettingsBtn.onClick.RemoveListener(closeSettings);
+        closeSettingsBtn.onClick.AddListener(closeSettings);
     }
     
     void onClickExitBtn()

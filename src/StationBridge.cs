@@ -159,15 +159,22 @@ public class StationBridge : MonoBehaviour
         eManager.SetComponentData(stationEntity, healthComponentData);
 
         // Updating CurrentHealth here means GetHealth sees no change from this write and does not
-        // fire the event a second time.
+        // fire the event a second time; a drop to zero or below fires death here instead.
+        bool dies = !hasDied && health != CurrentHealth && health <= 0;
         CurrentHealth = health;
         OnHealthChange?.Invoke(Mathf.Clamp01(health / (float)MaxHealth));
+        if (dies)
+        {
+            hasDied = true;
+            OnDeath.Invoke();
+        }
     }
     //heals the health
     public void HealHealth(int heal)
     {
-        // Capped at MaxHealth so healing never overshoots.
-        SetHealth((int)Mathf.Min(MaxHealth, CurrentHealth+heal));
+        // Capped at MaxHealth so healing never overshoots. GetHealth reads the entity first, so
+        // damage that landed since the last LateUpdate is kept.
+        SetHealth((int)Mathf.Min(MaxHealth, GetHealth()+heal));
     }
     #endregion
 }

@@ -45,9 +45,9 @@ public class StationDeath : MonoBehaviour
             if (nextOn <= 0)
             {
                 nextOn = Random.Range(timeingRange.x, timeingRange.y);
-                // Its length is radius times a factor from distVariance, e.g. radius 5 and factor
-                // 0.8 give 4.
-                Vector3 spawnPoint = Random.onUnitSphere * radius * Random.Range(distVariance.x, distVariance.y);
+                // Its distance from the station is radius times a factor from distVariance, e.g.
+                // radius 5 and factor 0.8 give 4.
+                Vector3 spawnPoint = transform.position + Random.onUnitSphere * radius * Random.Range(distVariance.x, distVariance.y);
 
                 float expSize = Random.Range(sizeRange.x, sizeRange.y);
 

@@ -326,7 +326,7 @@ public class TurretPlacer : MonoBehaviour
 
         // Gives the hit point on the y = 0 plane. Returns false when the ray points away from the
         // ground or runs parallel to it.
-        intersection = ray.direction.normalized * distance + cam.transform.position;
+        intersection = ray.direction.normalized * distance + ray.origin;
 
         return true;
     }

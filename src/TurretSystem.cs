@@ -212,7 +212,7 @@ partial struct TurretSystem :ISystem
         float maxAngleRadians)
     {
         // Build perpendicular basis
-        float3 right = math.normalize(math.any(math.abs(direction) < 0.999f)
+        float3 right = math.normalize(math.abs(direction.y) < 0.999f
             ? math.cross(direction, math.up())
             : math.cross(direction, new float3(1, 0, 0)));
         float3 realUp = math.normalize(math.cross(direction, right));

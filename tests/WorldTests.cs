@@ -133,6 +133,15 @@ public class WorldTests
         Assert.Equal(0.8f, Play.Obj("StationHealthBar").GetComponent<HealthBar>().HealthAmmount, 2);
         Play.Seconds(2);
         Assert.True(station.CurrentHealth >= 403);
+        var before = station.CurrentHealth;
+        for (int frame = 0; frame < 60; frame++)
+        {
+            var health = Play.Entities.GetComponentData<HealthComponentData>(Play.SingleEntity<StationBridgeComponent>());
+            health.CurrentHealth -= 1;
+            Play.Entities.SetComponentData(Play.SingleEntity<StationBridgeComponent>(), health);
+            Play.Do("frames 1");
+        }
+        Assert.True(before - station.CurrentHealth >= 57);
 
         Play.Damage(Play.SingleEntity<StationBridgeComponent>(), 1000, EntityTypes.Ship);
         Play.Seconds(4);
@@ -141,6 +150,14 @@ public class WorldTests
         Assert.NotNull(Play.Obj("CineCam"));
         Play.Seconds(6);
         Assert.Equal("GameOverScene", SceneManager.GetActiveScene().name);
+
+        Play.Game();
+        Play.Get<StationDeath>().transform.position = new Vector3(300, 0, 0);
+        Play.Get<StationBridge>().SetHealth(0);
+        Play.Seconds(1.5f);
+        var explosions = EngineHost.LiveObjects.Where(o => o.name == "SmallExplosion(Clone)").ToArray();
+        Assert.NotEmpty(explosions);
+        Assert.All(explosions, e => Assert.True(Vector3.Distance(e.transform.position, new Vector3(300, 0, 0)) <= 7.5f));
     }
 
     [Fact]

@@ -132,6 +132,7 @@ namespace Unity.Mathematics
         }
 
         public static float sqrt(float x) => MathF.Sqrt(x);
+        public static float abs(float v) => MathF.Abs(v);
         public static float3 abs(float3 v) => new float3(MathF.Abs(v.x), MathF.Abs(v.y), MathF.Abs(v.z));
         public static float min(float a, float b) => a < b ? a : b;
         public static float max(float a, float b) => a > b ? a : b;

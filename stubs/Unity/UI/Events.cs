@@ -24,6 +24,7 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) { if (call != null) calls.Add(call); }
+        public void RemoveListener(UnityAction call) => calls.RemoveAll(d => d.Equals(call));
         public void Invoke() { foreach (UnityAction a in calls.ToArray()) a(); }
     }
 
